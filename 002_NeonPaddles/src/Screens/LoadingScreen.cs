@@ -1,0 +1,56 @@
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+
+namespace Neon_Paddles.Screens
+{
+    /// <summary>
+    /// Draws a scaled loading image every update and, on the first update only, posts one
+    /// AfterLoadingScreen message to the game.
+    /// </summary>
+    public class LoadingScreen : DrawableGameComponent
+    {
+        private Game1 game;
+        private bool bDrawn;
+
+        public LoadingScreen(Game game) : base(game)
+        {
+            this.game = (Game1)game;
+        }
+
+        public override void Initialize()
+        {
+            base.Initialize();
+        }
+
+        public override void Update(GameTime gameTime)
+        {
+            // Drawing goes to the back buffer, so any render target left bound from earlier is
+            // unbound first.
+            this.game.GraphicsDevice.SetRenderTarget(0, null);
+            this.game.GraphicsDevice.DepthStencilBuffer = null;
+            this.game.GraphicsDevice.Clear(ClearOptions.Target, Color.Black, 1.0f, 0);
+            this.game.SpriteBatch.Begin();
+
+            // Layout is authored for 1920x1080; on a 1280x720 back buffer both factors are 0.667,
+            // so the image keeps its screen proportion.
+            float num = this.game.GraphicsDevice.PresentationParameters.BackBufferWidth / 1920f;
+            float num2 = this.game.GraphicsDevice.PresentationParameters.BackBufferHeight / 1080f;
+            // Centres the scaled image: for a 600 px wide texture at 1280 px, X = 640 - 300*0.667
+            // = 440.
+            int num3 = (this.game.GraphicsDevice.PresentationParameters.BackBufferWidth >> 1) - ((int)((((float)(this.game.LoadingTexture.Width >> 1)) * num)));
+            int num4 = (this.game.GraphicsDevice.PresentationParameters.BackBufferHeight >> 1) - ((int)((((float)(this.game.LoadingTexture.Height >> 1)) * num2)));
+            this.game.SpriteBatch.Draw(this.game.LoadingTexture, new Rectangle(num3, num4, (int)(this.game.LoadingTexture.Width * num), (int)(this.game.LoadingTexture.Height * num2)), Color.White);
+            
+            this.game.SpriteBatch.End();
+
+            // The flag makes the message go out once even though this runs every frame.
+            if (!bDrawn)
+            {            
+                this.game.Messages.Add(new Game1.Message(Game1.Message.MessageType.AfterLoadingScreen, null));
+                bDrawn = true;
+            }
+
+            base.Update(gameTime);
+        }
+    }
+}
