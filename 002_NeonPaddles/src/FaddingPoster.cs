@@ -114,7 +114,7 @@ namespace Neon_Paddles
             {
                 // Drawn around the sprite's centre, so position marks the middle and scaling grows
                 // from there.
-                spriteBatch.Draw(sprite, position, null, new Color(255, 255, 255, (byte)alpha), 0f, new Vector2(sprite.Width >> 1, sprite.Height >> 1), scale, SpriteEffects.None, 0f);
+                spriteBatch.Draw(sprite, position, null, new Color((byte)255, (byte)255, (byte)255, (byte)alpha), 0f, new Vector2(sprite.Width >> 1, sprite.Height >> 1), scale, SpriteEffects.None, 0f);
             }
         }
     }

@@ -24,7 +24,7 @@ namespace Neon_Paddles
 
         // El multisample en el QVGA tiene mucho efecto el efecto antialiasing los bordes de los objetos
         // lo hace mucho mejor.
-        const MultiSampleType GameMultiSample = MultiSampleType.TwoSamples;
+        const int GameMultiSample = 2;
 
         public enum SpritesIndex
         {
@@ -45,6 +45,8 @@ namespace Neon_Paddles
             SidebandAddonEnergy,
             Wall,
             WallEnergy,
+            PaddleHorizontal1,
+            PaddleHorizontal2,
 
             /// <summary>
             /// Must stay last. Its value sizes the sprite array, so each entry above needs a load
@@ -58,6 +60,7 @@ namespace Neon_Paddles
             None,
             Black,
             White,
+            Gray,
 
             /// <summary>
             /// Must stay last. It sizes the colour texture array.
@@ -82,6 +85,10 @@ namespace Neon_Paddles
             LeftStick,
             RightStick,
             OptionLeft,
+            Panel,
+            IconController,
+            IconKeyboard,
+            Arrow,
 
             /// <summary>
             /// Must stay last. It sizes the layout texture array.
@@ -119,6 +126,26 @@ namespace Neon_Paddles
             UnlockCompleteGame,
             MarketPlace,
             LoadingError
+        }
+
+        public enum MusicVolume
+        {
+            Off,
+            Low,
+            Medium,
+            High
+        }
+
+        /// <summary>
+        /// Indexes of the stage's two sidebands.
+        /// </summary>
+        public static class StageConfiguration
+        {
+            public enum SidebandLocation
+            {
+                Left,
+                Right
+            }
         }
 
         public enum States
@@ -167,6 +194,14 @@ namespace Neon_Paddles
         /// </summary>
         public class MatchConfiguration
         {
+            public enum PaddlesPosition
+            {
+                Player1,
+                Player2,
+                Player3,
+                Player4
+            }
+
             public enum GameMode
             {
                 Score,
@@ -257,8 +292,6 @@ namespace Neon_Paddles
         }
 
         public RenderTarget2D RenderBuffer { get; private set; }
-        public DepthStencilBuffer RenderDepthStencilBuffer { get; private set; }
-        public DepthStencilBuffer OriginalDepthStencilBuffer { get; private set; }
         public Texture2D LoadingTexture { get; private set; }
 
         /// <summary>
@@ -340,6 +373,17 @@ namespace Neon_Paddles
         /// does not block.
         /// </summary>
         public static Mutex mutexMessages = new Mutex();
+
+        /// <summary>
+        /// XNA 3.1's SpriteBlendMode.Additive: the source, scaled by its alpha, is added to the target.
+        /// </summary>
+        public static readonly BlendState AdditiveBlend = new BlendState
+        {
+            ColorSourceBlend = Blend.SourceAlpha,
+            AlphaSourceBlend = Blend.SourceAlpha,
+            ColorDestinationBlend = Blend.One,
+            AlphaDestinationBlend = Blend.One
+        };
 
         public Background3D BackGround { get; set; }
 
@@ -459,22 +503,12 @@ namespace Neon_Paddles
             // no hacia el fundido a blanco correctamente
             BackGround = new Background3D();
 
-            // Saved so draw code can restore the device's own depth buffer after rendering into
-            // RenderBuffer with RenderDepthStencilBuffer.
-            OriginalDepthStencilBuffer = base.GraphicsDevice.DepthStencilBuffer;
-
             RenderBuffer = new RenderTarget2D(graphics.GraphicsDevice,
                                                        ScreenSizeWidth, ScreenSizeHeight,
-                                                       1,
+                                                       false,
                                                        graphics.GraphicsDevice.DisplayMode.Format,
-                                                       GameMultiSample, 0);
-
-            // The depth buffer must match the render target in size and multisample type, or the
-            // two cannot be bound together.
-            RenderDepthStencilBuffer = new DepthStencilBuffer(graphics.GraphicsDevice,
-                                                       ScreenSizeWidth, ScreenSizeHeight,
-                                                       graphics.GraphicsDevice.DepthStencilBuffer.Format,
-                                                       GameMultiSample, 0);
+                                                       DepthFormat.Depth24Stencil8,
+                                                       GameMultiSample, RenderTargetUsage.DiscardContents);
 
             if (!this.Sound.Load("Content/Audio/Neon Pong.xgs",
                 "Content/Audio/Wave Bank.xwb",
@@ -913,7 +947,7 @@ namespace Neon_Paddles
             try
             {
                 // aborto el thread de llamada de exit
-                thExit.Abort();
+                thExit.Interrupt();
             }
             catch (Exception)
             {
@@ -925,7 +959,14 @@ namespace Neon_Paddles
         private void ExitThreadFunction()
         {
             // The wait gives the player time to read the error box before the forced exit.
-            Thread.Sleep(10000);
+            try
+            {
+                Thread.Sleep(10000);
+            }
+            catch (ThreadInterruptedException)
+            {
+                return;
+            }
             this.Exit();
         }
 
@@ -974,6 +1015,8 @@ namespace Neon_Paddles
                 Sprites[(int)SpritesIndex.SidebandAddonEnergy] = Content.Load<Texture2D>("Game/Sideband addon BW");
                 Sprites[(int)SpritesIndex.Wall] = Content.Load<Texture2D>("Game/Wall");
                 Sprites[(int)SpritesIndex.WallEnergy] = Content.Load<Texture2D>("Game/Wall BW");
+                Sprites[(int)SpritesIndex.PaddleHorizontal1] = Content.Load<Texture2D>("Menus/Paddle horizontal");
+                Sprites[(int)SpritesIndex.PaddleHorizontal2] = Content.Load<Texture2D>("Menus/Paddle horizontal aura");
 
                 Layouts[(int)LayoutsIndex.PressAToBegin] = Content.Load<Texture2D>("TextAssets/PressAToBegin_" + AuxFunc.GetSystemLanguageName());
                 Layouts[(int)LayoutsIndex.Pause] = Content.Load<Texture2D>("TextAssets/Pause_" + AuxFunc.GetSystemLanguageName());
@@ -989,10 +1032,15 @@ namespace Neon_Paddles
                 Layouts[(int)LayoutsIndex.LeftStick] = Content.Load<Texture2D>("Menus/xboxControllerLeftThumbstick");
                 Layouts[(int)LayoutsIndex.RightStick] = Content.Load<Texture2D>("Menus/xboxControllerRightThumbstick");
                 Layouts[(int)LayoutsIndex.OptionLeft] = Content.Load<Texture2D>("Menus/Option left");
+                Layouts[(int)LayoutsIndex.Panel] = Content.Load<Texture2D>("Menus/Panel");
+                Layouts[(int)LayoutsIndex.IconController] = Content.Load<Texture2D>("Menus/Icon controller");
+                Layouts[(int)LayoutsIndex.IconKeyboard] = Content.Load<Texture2D>("Menus/Icon keyboard");
+                Layouts[(int)LayoutsIndex.Arrow] = Content.Load<Texture2D>("Menus/Arrow");
 
                 Colors[(int)ColorsIndex.None] = Content.Load<Texture2D>("Colors/None");
                 Colors[(int)ColorsIndex.Black] = Content.Load<Texture2D>("Colors/Black");
                 Colors[(int)ColorsIndex.White] = Content.Load<Texture2D>("Colors/White");
+                Colors[(int)ColorsIndex.Gray] = Content.Load<Texture2D>("Colors/Gray");
 
                 StagesConfig = Content.Load<List<StageConfig>>("Game/Stages");
                 _menuScreens = Content.Load<Dictionary<string, MenuScreenLayout>>("Texts/menus");

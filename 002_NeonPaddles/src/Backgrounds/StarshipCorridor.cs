@@ -73,7 +73,7 @@ namespace Neon_Paddles.Backgrounds
 		public StarshipCorridor(ContentManager content, GraphicsDevice device)
 		{
 			_type = Background3DType.StarshipCorridor;
-			effect = new BasicEffect(device, null);
+			effect = new BasicEffect(device);
 
 			float aspectRatio = (float)device.Viewport.Width / (float)device.Viewport.Height;
 			float fieldOfView = MathHelper.ToRadians(45f);
@@ -220,7 +220,7 @@ namespace Neon_Paddles.Backgrounds
 				// start.
 				Position.Z += 6f;
 
-				device.RenderState.CullMode = CullMode.CullCounterClockwiseFace;
+				device.RasterizerState = RasterizerState.CullCounterClockwise;
 				for (int j = 0; j < 3; ++j)
 				{
 					effect.World = gameWorldRotation * Matrix.CreateTranslation(Position);
@@ -255,12 +255,12 @@ namespace Neon_Paddles.Backgrounds
 				effect.Texture = doorTex;
 				// The mirrored door needs the opposite cull mode because scaling by -1 reverses
 				// its winding; it is reset for the joint below.
-				device.RenderState.CullMode = CullMode.CullClockwiseFace;
+				device.RasterizerState = RasterizerState.CullClockwise;
 				DrawModel(doorleft);
 
 				effect.World = gameWorldRotation * Matrix.CreateTranslation(Position);
 				effect.Texture = floorDoorJointTex;
-				device.RenderState.CullMode = CullMode.CullCounterClockwiseFace;
+				device.RasterizerState = RasterizerState.CullCounterClockwise;
 				DrawModel(floorDoorJoint);
 
 				// Right door is the left model flipped in X and slides the other way by the same

@@ -55,7 +55,7 @@ namespace Neon_Paddles.Backgrounds
         public Turbosphere(ContentManager content, GraphicsDevice device)
         {
             _type = Background3DType.TurboSphere;
-            effect = new BasicEffect(device, null);
+            effect = new BasicEffect(device);
 
             // Only geometry between 1 and 3 units from the camera is drawn. Draw replaces this
             // projection every frame.

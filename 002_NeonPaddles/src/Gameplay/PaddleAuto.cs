@@ -49,7 +49,7 @@ namespace Neon_Paddles.Gameplay
 
         public override void Update(int iterations)
         {
-            if (Type == PaddleAutoType.Tracker)
+            if (Type == PaddleAutoType.Move)
                 position.Y += Speed / iterations;
             // Crossing an edge reverses direction for the next steps; the position is not clamped,
             // so the bat can overshoot by at most one step.

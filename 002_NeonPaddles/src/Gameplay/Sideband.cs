@@ -94,7 +94,7 @@ namespace Neon_Paddles.Gameplay
             // Zero iterations divide by zero, giving an infinite or NaN step.
             Single step = Speed / iterations;
 
-            if (Type == SidebandType.Moving)
+            if (Type == SidebandType.Move)
             {
                 if (movePeriodLocal > 0)
                 {

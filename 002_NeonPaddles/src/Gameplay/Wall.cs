@@ -79,7 +79,7 @@ namespace Neon_Paddles.Gameplay
             // Zero iterations divide by zero, giving an infinite or NaN step.
             Single step = Speed / iterations;
 
-            if (Type == WallTypes.Moving)
+            if (Type == WallTypes.Move)
             {
                 if (movePeriodLocal > 0)
                 {

@@ -280,7 +280,7 @@ namespace Neon_Paddles.Screens
 
                     // Wide enough for the "Level" texture followed by three digits in the level
                     // font. GenerateLevelTexture redraws into this one target for every level.
-                    renderLevelPoster = new RenderTarget2D(game.GraphicsDevice, levelTex.Width + (int)numbersLevel.MeasureString("000").X, levelTex.Height, 1, SurfaceFormat.Color);
+                    renderLevelPoster = new RenderTarget2D(game.GraphicsDevice, levelTex.Width + (int)numbersLevel.MeasureString("000").X, levelTex.Height, false, SurfaceFormat.Color, DepthFormat.None);
 
                     congratulationsTex = game.Content.Load<Texture2D>("TextAssets/Congratulations_" + AuxFunc.GetSystemLanguageName());
                     you_entered_inTex = game.Content.Load<Texture2D>("TextAssets/You entered in_" + AuxFunc.GetSystemLanguageName());
@@ -417,7 +417,7 @@ namespace Neon_Paddles.Screens
                     // denser tail.
                     if (ball.Tail)
                     {
-                        fadesprites.Add(new FadeSprite(game.Sprites[(int)Game1.TextureIndex.Ball],
+                        fadesprites.Add(new FadeSprite(game.Sprites[(int)Game1.SpritesIndex.Ball],
                             new Rectangle((int)ball.Position.X, (int)ball.Position.Y, ball.Size.X, ball.Size.Y), 191, 15, -16));
                     }
                 }
@@ -586,7 +586,7 @@ namespace Neon_Paddles.Screens
                             break;
 
                         case Message.MessageType.ReboundBright:
-                            fadesprites.Add(new FadeSprite(game.Sprites[(int)Game1.TextureIndex.Bright], (Rectangle)message.Data, 191, 15, -16));
+                            fadesprites.Add(new FadeSprite(game.Sprites[(int)Game1.SpritesIndex.Bright], (Rectangle)message.Data, 191, 15, -16));
                             break;
 
                         case Message.MessageType.AddScore:
@@ -598,7 +598,7 @@ namespace Neon_Paddles.Screens
                                 // true, and doubled once more for paddles that are not small. For
                                 // example, level 2, speed 40, Data true and a big paddle give
                                 // 3*10*2 = 60, then 120, then 240.
-                                int addScore = (game.MatchConfig.Level + 1) * 10 * (ball.Speed > 36 ? 2 : 1) << ((bool)message.Data ? 1 : 0) << (game.MatchConfig.PaddlesSize[0] == PaddleSizes.Small ? 0 : 1);
+                                int addScore = (game.MatchConfig.Level + 1) * 10 * (ball.Speed > 36 ? 2 : 1) << ((bool)message.Data ? 1 : 0) << (game.MatchConfig.PaddlesSize[0] == PaddleSizes.Short ? 0 : 1);
 
                                 uiScore += (UInt32)addScore;
                                 // A wrapped unsigned sum would be smaller than the previous score,
@@ -630,12 +630,12 @@ namespace Neon_Paddles.Screens
 
                                 int extraHits = 10;
                                 // Slower stages need fewer extra hits: 30 hits by default, 25 for
-                                // Lento and 20 for MuyLento.
-                                if (game.StagesConfig[game.MatchConfig.Level].BallSpeed == BallSpeeds.Lento)
+                                // Medium and 20 for Slow.
+                                if (game.StagesConfig[game.MatchConfig.Level].BallSpeed == BallSpeeds.Medium)
                                 {
                                     extraHits = 5;
                                 }
-                                else if (game.StagesConfig[game.MatchConfig.Level].BallSpeed == BallSpeeds.MuyLento)
+                                else if (game.StagesConfig[game.MatchConfig.Level].BallSpeed == BallSpeeds.Slow)
                                 {
                                     extraHits = 0;
                                 }
@@ -919,22 +919,19 @@ namespace Neon_Paddles.Screens
         /// </summary>
         public override void Draw(GameTime gameTime)
         {
-            game.GraphicsDevice.SetRenderTarget(0, game.RenderBuffer);
-            game.GraphicsDevice.DepthStencilBuffer = game.RenderDepthStencilBuffer;
+            game.GraphicsDevice.SetRenderTarget(game.RenderBuffer);
             game.GraphicsDevice.Clear(Color.Black);
 
-            game.GraphicsDevice.RenderState.DepthBufferEnable = true;
-            game.GraphicsDevice.RenderState.AlphaBlendEnable = false;
-            game.GraphicsDevice.RenderState.AlphaTestEnable = false;
+            game.GraphicsDevice.DepthStencilState = DepthStencilState.Default;
+            game.GraphicsDevice.BlendState = BlendState.Opaque;
+            // XNA 3.1's SpriteBatch left culling off; MonoGame's restores it, so it is set here.
+            game.GraphicsDevice.RasterizerState = RasterizerState.CullNone;
 
-            game.GraphicsDevice.SamplerStates[0].AddressU = TextureAddressMode.Clamp;
-            game.GraphicsDevice.SamplerStates[0].AddressV = TextureAddressMode.Clamp;
-            game.GraphicsDevice.SamplerStates[0].MinFilter = TextureFilter.Anisotropic;
-            game.GraphicsDevice.SamplerStates[0].MaxAnisotropy = game.GraphicsDevice.GraphicsDeviceCapabilities.MaxAnisotropy;
+            game.GraphicsDevice.SamplerStates[0] = SamplerState.AnisotropicClamp;
 
             background.Draw(game.GraphicsDevice);
 
-            game.SpriteBatch.Begin();
+            game.SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
             foreach (var poster in postersGame)
             {
@@ -989,7 +986,7 @@ namespace Neon_Paddles.Screens
 
             // The additive pass redraws the scores with low alpha as a glow and adds the auras. It
             // must come after the opaque pass to brighten it.
-            game.SpriteBatch.Begin(SpriteBlendMode.Additive);
+            game.SpriteBatch.Begin(SpriteSortMode.Deferred, Game1.AdditiveBlend);
 
             if (game.MatchConfig.Mode != Game1.MatchConfiguration.GameMode.Practice)
             {
@@ -1004,12 +1001,12 @@ namespace Neon_Paddles.Screens
 
             if (energy[0].Value == EnergyFull)
             {
-                game.SpriteBatch.Draw(game.Sprites[(int)Game1.TextureIndex.PB40], new Rectangle(485, 380, 500, 80), Color.White);
+                game.SpriteBatch.Draw(game.Sprites[(int)Game1.SpritesIndex.PaddleAuraBlue], new Rectangle(485, 380, 500, 80), Color.White);
             }
 
             if (energy[1].Value == EnergyFull)
             {
-                game.SpriteBatch.Draw(game.Sprites[(int)Game1.TextureIndex.PB41], new Rectangle(935, 380, 500, 80), Color.White);
+                game.SpriteBatch.Draw(game.Sprites[(int)Game1.SpritesIndex.PaddleAuraRed], new Rectangle(935, 380, 500, 80), Color.White);
             }
 
             foreach (var sideband in sidebands)
@@ -1037,7 +1034,7 @@ namespace Neon_Paddles.Screens
 
             if (state != State.Playing)
             {
-                game.SpriteBatch.Begin();
+                game.SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
                 if (bGameOver == true && postersPassive.Count == 0)
                 {
@@ -1087,12 +1084,11 @@ namespace Neon_Paddles.Screens
 
             // Switching back to the back buffer with no depth buffer before the final scaled blit
             // of RenderBuffer.
-            game.GraphicsDevice.SetRenderTarget(0, null);
-            game.GraphicsDevice.DepthStencilBuffer = null;
+            game.GraphicsDevice.SetRenderTarget(null);
             game.GraphicsDevice.Clear(ClearOptions.Target, Color.Black, 1f, 0);
 
-            game.SpriteBatch.Begin();
-            game.SpriteBatch.Draw(game.RenderBuffer.GetTexture(), drawingArea, Color.White);
+            game.SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
+            game.SpriteBatch.Draw(game.RenderBuffer, drawingArea, Color.White);
             game.SpriteBatch.End();
 
             base.Draw(gameTime);
@@ -1189,24 +1185,24 @@ namespace Neon_Paddles.Screens
                 left[3] = leftSticks[3];
             }
 
-            paddles.Add(new Paddle(game.Sprites[(int)sizes[0] == (int)PaddleSizes.Small ? (int)Game1.TextureIndex.PaddleSmallBlue : (int)Game1.TextureIndex.PaddleBigBlue],
-                game.Sprites[(int)Game1.TextureIndex.PB40], playerIndexes[0], left[0], 0, energy[0]));
+            paddles.Add(new Paddle(game.Sprites[(int)sizes[0] == (int)PaddleSizes.Short ? (int)Game1.SpritesIndex.PaddleBlueShort : (int)Game1.SpritesIndex.PaddleBlue],
+                game.Sprites[(int)Game1.SpritesIndex.PaddleAuraBlue], playerIndexes[0], left[0], 0, energy[0]));
 
             if (number[0] > 1)
             {
-                paddles.Add(new Paddle(game.Sprites[(int)sizes[1] == (int)PaddleSizes.Small ? (int)Game1.TextureIndex.PaddleSmallBlue : (int)Game1.TextureIndex.PaddleBigBlue],
-                    game.Sprites[(int)Game1.TextureIndex.PB40], playerIndexes[1], left[1], 1, energy[0]));
+                paddles.Add(new Paddle(game.Sprites[(int)sizes[1] == (int)PaddleSizes.Short ? (int)Game1.SpritesIndex.PaddleBlueShort : (int)Game1.SpritesIndex.PaddleBlue],
+                    game.Sprites[(int)Game1.SpritesIndex.PaddleAuraBlue], playerIndexes[1], left[1], 1, energy[0]));
             }
 
             if (mode == Game1.MatchConfiguration.GameMode.Versus)
             {
                 if (number[1] > 1)
                 {
-                    paddles.Add(new Paddle(game.Sprites[(int)sizes[2] == (int)PaddleSizes.Small ? (int)Game1.TextureIndex.PaddleSmallRed : (int)Game1.TextureIndex.PaddleBigRed],
-                        game.Sprites[(int)Game1.TextureIndex.PB41], playerIndexes[2], left[2], 2, energy[1]));
+                    paddles.Add(new Paddle(game.Sprites[(int)sizes[2] == (int)PaddleSizes.Short ? (int)Game1.SpritesIndex.PaddleRedShort : (int)Game1.SpritesIndex.PaddleRed],
+                        game.Sprites[(int)Game1.SpritesIndex.PaddleAuraRed], playerIndexes[2], left[2], 2, energy[1]));
                 }
-                paddles.Add(new Paddle(game.Sprites[(int)sizes[3] == (int)PaddleSizes.Small ? (int)Game1.TextureIndex.PaddleSmallRed : (int)Game1.TextureIndex.PaddleBigRed],
-                    game.Sprites[(int)Game1.TextureIndex.PB41], playerIndexes[3], left[3], 3, energy[1]));
+                paddles.Add(new Paddle(game.Sprites[(int)sizes[3] == (int)PaddleSizes.Short ? (int)Game1.SpritesIndex.PaddleRedShort : (int)Game1.SpritesIndex.PaddleRed],
+                    game.Sprites[(int)Game1.SpritesIndex.PaddleAuraRed], playerIndexes[3], left[3], 3, energy[1]));
             }
          }
 
@@ -1244,7 +1240,7 @@ namespace Neon_Paddles.Screens
 
         void InitializeBall()
         {
-            InitializeBall(BallAngleType.Middle, BallSpeeds.Lento);
+            InitializeBall(BallAngleType.Medium, BallSpeeds.Medium);
         }
         /// <summary>
         /// BallAngle holds the unsigned stage angle. The ball gets a random vertical sign and is
@@ -1253,7 +1249,7 @@ namespace Neon_Paddles.Screens
         void InitializeBall(BallAngleType angle, BallSpeeds speed)
         {
             BallAngle = Ball.BallAngles[(int)angle];
-            ball = new Ball(game.Sprites[(int)Game1.TextureIndex.Ball], game.Sprites[(int)Game1.TextureIndex.AuraBall]);
+            ball = new Ball(game.Sprites[(int)Game1.SpritesIndex.Ball], game.Sprites[(int)Game1.SpritesIndex.BallAura]);
             ball.Direction = BallAngle;
             Vector2 vBall = ball.Direction;
 
@@ -1278,7 +1274,7 @@ namespace Neon_Paddles.Screens
         void SetCenterPaddle(PaddleAutoType type)
         {
             RemoveCenterPaddle();
-            paddles.Add(new PaddleAuto(game.Sprites[(int)Game1.TextureIndex.HorestarBlue], game.Sprites[(int)Game1.TextureIndex.AuraHorestarBlue], type));
+            paddles.Add(new PaddleAuto(game.Sprites[(int)Game1.SpritesIndex.PaddleGreen], game.Sprites[(int)Game1.SpritesIndex.PaddleAuraGreen], type));
         }
 
         /// <summary>
@@ -1316,7 +1312,7 @@ namespace Neon_Paddles.Screens
 			{
                 // The wall is 80 px wide, its right edge at X 1920. It moves back and forth over
                 // 450 px to the left of that position.
-                wall = new Wall(config.WallType, game.Sprites[(int)Game1.TextureIndex.WallBlue], game.Sprites[(int)Game1.TextureIndex.AuraWallBlue],
+                wall = new Wall(config.WallType, game.Sprites[(int)Game1.SpritesIndex.Wall], game.Sprites[(int)Game1.SpritesIndex.WallEnergy],
                     new Rectangle((int)(BallStartPosition.Right - 80), 0, 80, 1080), energy[1]);
                 wall.MoveFrom = wall.Area.X;
 	            wall.MoveTo = wall.Area.X - 450;
@@ -1329,7 +1325,7 @@ namespace Neon_Paddles.Screens
 
             // Top sideband
             sidebands.Add(new Sideband(config.SidebandTypes[0],
-                game.Sprites[(int)Game1.TextureIndex.SidebandTop], game.Sprites[(int)Game1.TextureIndex.AuraTSiderband],
+                game.Sprites[(int)Game1.SpritesIndex.Sideband], game.Sprites[(int)Game1.SpritesIndex.SidebandEnergy],
                 new Rectangle(0, 0, 1920, 80), false));
             // The top band collides on its lower face and moves down to Y 250. The bottom band
             // collides on its upper face and moves up to Y 750, which is why its speed is negated.
@@ -1343,7 +1339,7 @@ namespace Neon_Paddles.Screens
 
             // Bottom sideband
             sidebands.Add(new Sideband(config.SidebandTypes[1],
-                game.Sprites[(int)Game1.TextureIndex.SidebandTop], game.Sprites[(int)Game1.TextureIndex.AuraTSiderband],
+                game.Sprites[(int)Game1.SpritesIndex.Sideband], game.Sprites[(int)Game1.SpritesIndex.SidebandEnergy],
                 new Rectangle(0, 1000, 1920, 80), true));
             sidebands[1].Collisions.Add(new Collision(Collision.CollisionType.Up, sidebands[1].Area, Point.Zero));
             sidebands[1].SetCollisions();
@@ -1354,10 +1350,10 @@ namespace Neon_Paddles.Screens
             sidebands[1].MoveProbability = config.SidebandMoveProbabilities[1];
 
             // Central obstacle
-            if ((config.Obstacles & Obstacles.BottomCenter) != 0)
+            if ((config.Obstacles & UpDownType.Up) != 0)
             {
-                sidebands.Add(new Sideband(SidebandType.Normal,
-                    game.Sprites[(int)Game1.TextureIndex.ObstacleTop], game.Sprites[(int)Game1.TextureIndex.AuraTObstacle], new Rectangle((int)game.RenderBuffer.Width / 2 - 40, 80, 80, 160), false));
+                sidebands.Add(new Sideband(SidebandType.Follow,
+                    game.Sprites[(int)Game1.SpritesIndex.SidebandAddon], game.Sprites[(int)Game1.SpritesIndex.SidebandAddonEnergy], new Rectangle((int)game.RenderBuffer.Width / 2 - 40, 80, 80, 160), false));
                 // The collision strips are HitsForNextLevel (20) px thick and are offset to the
                 // obstacle's faces that the ball can reach.
                 sidebands[sidebands.Count - 1].Collisions.Add(new Collision(Collision.CollisionType.Down,
@@ -1370,10 +1366,10 @@ namespace Neon_Paddles.Screens
                 // Obstacles hang from a band through Follow, so they move with it.
                 sidebands[sidebands.Count - 1].Follow = sidebands[0];
             }
-            if ((config.Obstacles & Obstacles.TopCenter) != 0)
+            if ((config.Obstacles & UpDownType.Down) != 0)
             {
-                sidebands.Add(new Sideband(SidebandType.Normal,
-                    game.Sprites[(int)Game1.TextureIndex.ObstacleTop], game.Sprites[(int)Game1.TextureIndex.AuraTObstacle], new Rectangle((int)game.RenderBuffer.Width / 2 - 40, 840, 80, 160), true));
+                sidebands.Add(new Sideband(SidebandType.Follow,
+                    game.Sprites[(int)Game1.SpritesIndex.SidebandAddon], game.Sprites[(int)Game1.SpritesIndex.SidebandAddonEnergy], new Rectangle((int)game.RenderBuffer.Width / 2 - 40, 840, 80, 160), true));
                 sidebands[sidebands.Count - 1].Collisions.Add(new Collision(Collision.CollisionType.Up,
                     new Rectangle(0, 0, sidebands[sidebands.Count - 1].Area.Width, HitsForNextLevel), new Point(0, 0)));
                 sidebands[sidebands.Count - 1].Collisions.Add(new Collision(Collision.CollisionType.Right,
@@ -1385,18 +1381,18 @@ namespace Neon_Paddles.Screens
             }
 
             // Left goalposts
-            if ((config.GoalPosts & GoalPosts.BottomLeft) != 0)
+            if ((config.GoalPosts & SidesType.Left) != 0)
             {
-                sidebands.Add(new Sideband(SidebandType.Normal,
-                    game.Sprites[(int)Game1.TextureIndex.ObstacleTop], game.Sprites[(int)Game1.TextureIndex.AuraTObstacle], new Rectangle((int)(BallStartPosition.Left + 40), 80, 80, 160), false));
+                sidebands.Add(new Sideband(SidebandType.Follow,
+                    game.Sprites[(int)Game1.SpritesIndex.SidebandAddon], game.Sprites[(int)Game1.SpritesIndex.SidebandAddonEnergy], new Rectangle((int)(BallStartPosition.Left + 40), 80, 80, 160), false));
                 sidebands[sidebands.Count - 1].Collisions.Add(new Collision(Collision.CollisionType.Down,
                     new Rectangle(0, 0, sidebands[sidebands.Count - 1].Area.Width, HitsForNextLevel), new Point(0, sidebands[sidebands.Count - 1].Area.Height - HitsForNextLevel)));
                 sidebands[sidebands.Count - 1].Collisions.Add(new Collision(Collision.CollisionType.Right,
                     new Rectangle(0, 0, HitsForNextLevel, sidebands[sidebands.Count - 1].Area.Height), new Point(sidebands[sidebands.Count - 1].Area.Width - HitsForNextLevel, 0)));
                 sidebands[sidebands.Count - 1].SetCollisions();
                 sidebands[sidebands.Count - 1].Follow = sidebands[0];
-                sidebands.Add(new Sideband(SidebandType.Normal,
-                    game.Sprites[(int)Game1.TextureIndex.ObstacleTop], game.Sprites[(int)Game1.TextureIndex.AuraTObstacle], new Rectangle((int)(BallStartPosition.Left + 40), 840, 80, 160), true));
+                sidebands.Add(new Sideband(SidebandType.Follow,
+                    game.Sprites[(int)Game1.SpritesIndex.SidebandAddon], game.Sprites[(int)Game1.SpritesIndex.SidebandAddonEnergy], new Rectangle((int)(BallStartPosition.Left + 40), 840, 80, 160), true));
                 sidebands[sidebands.Count - 1].Collisions.Add(new Collision(Collision.CollisionType.Up,
                     new Rectangle(0, 0, sidebands[sidebands.Count - 1].Area.Width, HitsForNextLevel), new Point(0, 0)));
                 sidebands[sidebands.Count - 1].Collisions.Add(new Collision(Collision.CollisionType.Right,
@@ -1406,18 +1402,18 @@ namespace Neon_Paddles.Screens
             }
 
             // Right goalposts
-			if ((config.GoalPosts & GoalPosts.BottomRight) != 0 && game.MatchConfig.Mode == Game1.MatchConfiguration.GameMode.Versus)
+			if ((config.GoalPosts & SidesType.Right) != 0 && game.MatchConfig.Mode == Game1.MatchConfiguration.GameMode.Versus)
 			{
-                sidebands.Add(new Sideband(SidebandType.Normal,
-                    game.Sprites[(int)Game1.TextureIndex.ObstacleTop], game.Sprites[(int)Game1.TextureIndex.AuraTObstacle], new Rectangle((int)(BallStartPosition.Right - 80), 80, 80, 160), false));
+                sidebands.Add(new Sideband(SidebandType.Follow,
+                    game.Sprites[(int)Game1.SpritesIndex.SidebandAddon], game.Sprites[(int)Game1.SpritesIndex.SidebandAddonEnergy], new Rectangle((int)(BallStartPosition.Right - 80), 80, 80, 160), false));
                 sidebands[sidebands.Count - 1].Collisions.Add(new Collision(Collision.CollisionType.Down,
                     new Rectangle(0, 0, sidebands[sidebands.Count - 1].Area.Width, HitsForNextLevel), new Point(0, sidebands[sidebands.Count - 1].Area.Height - HitsForNextLevel)));
                 sidebands[sidebands.Count - 1].Collisions.Add(new Collision(Collision.CollisionType.Left,
                     new Rectangle(0, 0, HitsForNextLevel, sidebands[sidebands.Count - 1].Area.Height), new Point(0, 0)));
                 sidebands[sidebands.Count - 1].SetCollisions();
                 sidebands[sidebands.Count - 1].Follow = sidebands[0];
-                sidebands.Add(new Sideband(SidebandType.Normal,
-                    game.Sprites[(int)Game1.TextureIndex.ObstacleTop], game.Sprites[(int)Game1.TextureIndex.AuraTObstacle], new Rectangle((int)(BallStartPosition.Right - 80), 840, 80, 160), true));
+                sidebands.Add(new Sideband(SidebandType.Follow,
+                    game.Sprites[(int)Game1.SpritesIndex.SidebandAddon], game.Sprites[(int)Game1.SpritesIndex.SidebandAddonEnergy], new Rectangle((int)(BallStartPosition.Right - 80), 840, 80, 160), true));
                 sidebands[sidebands.Count - 1].Collisions.Add(new Collision(Collision.CollisionType.Up,
                     new Rectangle(0, 0, sidebands[sidebands.Count - 1].Area.Width, HitsForNextLevel), new Point(0, 0)));
                 sidebands[sidebands.Count - 1].Collisions.Add(new Collision(Collision.CollisionType.Left,
@@ -1510,20 +1506,18 @@ namespace Neon_Paddles.Screens
             {
                 strLevel = "0";
             }
-            game.GraphicsDevice.SetRenderTarget(0, renderLevelPoster);
-            game.GraphicsDevice.DepthStencilBuffer = null;
+            game.GraphicsDevice.SetRenderTarget(renderLevelPoster);
             game.GraphicsDevice.Clear(ClearOptions.Target, new Color(new Vector4(0, 0, 0, 0)), 1f, 0);
-            game.SpriteBatch.Begin();
+            game.SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
             game.SpriteBatch.Draw(levelTex, Vector2.Zero, Color.White);
             game.SpriteBatch.DrawString(numbersLevel, strLevel + levelNumber.ToString(), new Vector2(renderLevelPoster.Width - numbersLevel.MeasureString(strLevel + levelNumber.ToString()).X, 0), Color.White);
 
             game.SpriteBatch.End();
 
-            game.GraphicsDevice.SetRenderTarget(0, null);
-            game.GraphicsDevice.DepthStencilBuffer = null;
+            game.GraphicsDevice.SetRenderTarget(null);
 
-            return renderLevelPoster.GetTexture();
+            return renderLevelPoster;
         }
 
         /// <summary>

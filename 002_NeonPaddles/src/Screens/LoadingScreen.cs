@@ -26,10 +26,9 @@ namespace Neon_Paddles.Screens
         {
             // Drawing goes to the back buffer, so any render target left bound from earlier is
             // unbound first.
-            this.game.GraphicsDevice.SetRenderTarget(0, null);
-            this.game.GraphicsDevice.DepthStencilBuffer = null;
+            this.game.GraphicsDevice.SetRenderTarget(null);
             this.game.GraphicsDevice.Clear(ClearOptions.Target, Color.Black, 1.0f, 0);
-            this.game.SpriteBatch.Begin();
+            this.game.SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
             // Layout is authored for 1920x1080; on a 1280x720 back buffer both factors are 0.667,
             // so the image keeps its screen proportion.

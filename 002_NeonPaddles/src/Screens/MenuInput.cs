@@ -37,9 +37,11 @@ namespace Neon_Paddles.Screens
 			Right = 0x8000,
 			LeftLeftStick = 0x10000,
 			RightLeftStick = 0x20000,
+			DPadLeft = 0x40000,
+			DPadRight = 0x80000,
 		}
 
-		private Input.InputData _lastState = new InputData();
+		private Gameplay.Input.InputData _lastState = new InputData();
 		public new InputData LastState
 		{
 			get
@@ -91,10 +93,12 @@ namespace Neon_Paddles.Screens
 			if (thisGamepadState.IsButtonDown(Buttons.DPadLeft))
 			{
 				State.InputState |= (UInt32)MenuInput.InputState.Left;
+				State.InputState |= (UInt32)MenuInput.InputState.DPadLeft;
 			}
 			else if (thisGamepadState.IsButtonDown(Buttons.DPadRight))
 			{
 				State.InputState |= (UInt32)MenuInput.InputState.Right;
+				State.InputState |= (UInt32)MenuInput.InputState.DPadRight;
 			}
 
 			return State;

@@ -2,7 +2,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Neon_Paddles.Backgrounds.Background3D;
+using static Neon_Paddles.Backgrounds.Background3D;
 using Neon_Paddles.Properties;
 using System;
 using System.Collections.Generic;
@@ -118,12 +118,12 @@ namespace Neon_Paddles.Screens
             if (mainPlayerIndex.HasValue)
                 input.GetState(mainPlayerIndex.Value);
             else
-                DoAction(GameOption.Actions.LoadScreen, "Press Start");           
+                DoAction(GameOption.Actions.GoToMenuScreenLayout, "Press Start");           
 
             if (szCurrentScreen == "Press Start")
             {
                 if (mainPlayerIndex.HasValue)
-                    DoAction(GameOption.Actions.LoadScreen, "Main");
+                    DoAction(GameOption.Actions.GoToMenuScreenLayout, "Main");
                 else
                 {
                     // Every pad is polled through the same input object; if several press at once,
@@ -131,7 +131,7 @@ namespace Neon_Paddles.Screens
                     for (PlayerIndex p = PlayerIndex.One; p <= PlayerIndex.Four; p++)
                     {
                         input.GetState(p);
-                        if (input.CheckNewInputState(MenuInput.InputState.ButtonA | MenuInput.InputState.Start))
+                        if (input.CheckNewInputState(MenuInput.InputState.ButtonA | MenuInput.InputState.Pause))
                             mainPlayerIndex = p;
                     }
                     // Player data is loaded only for a signed-in pad; a guest can still reach the
@@ -160,7 +160,7 @@ namespace Neon_Paddles.Screens
                 screens[szCurrentScreen].OptionSelected += 1;
             if (input.CheckNewInputState(MenuInput.InputState.Up))
                 screens[szCurrentScreen].OptionSelected -= 1;
-            if (input.CheckNewInputState(MenuInput.InputState.ButtonA | MenuInput.InputState.Start) && screens[szCurrentScreen].Options.Count > 0)
+            if (input.CheckNewInputState(MenuInput.InputState.ButtonA | MenuInput.InputState.Pause) && screens[szCurrentScreen].Options.Count > 0)
                 if (screens[szCurrentScreen].SubOptionSelected.Action != GameOption.Actions.None)
                 {
                     game.Sound.PlaySound("OptionOK");
@@ -175,7 +175,7 @@ namespace Neon_Paddles.Screens
                     {
                         case 0:
                             if (Gamer.SignedInGamers[mainPlayerIndex.Value] == null)
-                                DoAction(GameOption.Actions.LoadScreen, "Play");
+                                DoAction(GameOption.Actions.GoToMenuScreenLayout, "Play");
 
                             nMin = 0;
                             // A paddle setup value of 0 or 2 (a single-paddle type) allows one
@@ -251,7 +251,7 @@ namespace Neon_Paddles.Screens
                 case "Config_Score Mode":
                     if ((Gamer.SignedInGamers[mainPlayerIndex.Value] == null))
                     {
-                        DoAction(GameOption.Actions.LoadScreen, "Play");
+                        DoAction(GameOption.Actions.GoToMenuScreenLayout, "Play");
                         break;
                     }
                     // The level cannot go above the player's unlocked level. Going past it with
@@ -259,9 +259,9 @@ namespace Neon_Paddles.Screens
                     // 0.
                     if (screens[szCurrentScreen].Options[0].OptionSelected>game.PlayerData.Level)
                     {
-                        if (input.CheckNewInputState(MenuInput.InputState.LeftLeft | MenuInput.InputState.DPadLeft | MenuInput.InputState.Left))
+                        if (input.CheckNewInputState(MenuInput.InputState.LeftLeftStick | MenuInput.InputState.DPadLeft | MenuInput.InputState.Left))
                             screens[szCurrentScreen].Options[0].OptionSelected = game.PlayerData.Level;
-                        else if (input.CheckNewInputState(MenuInput.InputState.LeftRight | MenuInput.InputState.DPadRight | MenuInput.InputState.Right))
+                        else if (input.CheckNewInputState(MenuInput.InputState.RightLeftStick | MenuInput.InputState.DPadRight | MenuInput.InputState.Right))
                             screens[szCurrentScreen].Options[0].OptionSelected = 0;
                         else
                             screens[szCurrentScreen].Options[0].OptionSelected = game.PlayerData.Level;
@@ -284,14 +284,14 @@ namespace Neon_Paddles.Screens
                     // left stick moves the area, and D-pad left/right changes its width, while the
                     // input stays held.
                     Rectangle rect = game.Config.ScreenArea;
-                    if ((input.State.InputState & (uint)MenuInput.InputState.LeftLeft) != 0)
+                    if ((input.State.InputState & (uint)MenuInput.InputState.LeftLeftStick) != 0)
                         rect.X -= 1;
-                    if ((input.State.InputState & (uint)MenuInput.InputState.LeftRight) != 0)
+                    if ((input.State.InputState & (uint)MenuInput.InputState.RightLeftStick) != 0)
                         rect.X += 1;
 
-                    if ((input.State.InputState & (uint)MenuInput.InputState.LeftUp) != 0)
+                    if ((input.State.InputState & (uint)MenuInput.InputState.UpLeftStick) != 0)
                         rect.Y -= 1;
-                    if ((input.State.InputState & (uint)MenuInput.InputState.LeftDown) != 0)
+                    if ((input.State.InputState & (uint)MenuInput.InputState.DownLeftStick) != 0)
                         rect.Y += 1;
 
                     if ((input.State.InputState & (uint)MenuInput.InputState.DPadLeft) != 0)
@@ -346,7 +346,7 @@ namespace Neon_Paddles.Screens
                     game.Operations.Add(Game1.OperationType.SaveOptions);
                 // Options are saved only when leaving the Options screen, not each time the volume
                 // changes.
-                DoAction(GameOption.Actions.LoadScreen, screens[szCurrentScreen].Back);
+                DoAction(GameOption.Actions.GoToMenuScreenLayout, screens[szCurrentScreen].Back);
             }
             
             // The glow alpha moves by 8 each frame and reverses direction outside 1..246, so the
@@ -362,12 +362,11 @@ namespace Neon_Paddles.Screens
         {
             // The menu is drawn into the off-screen buffer at its fixed layout size and then
             // stretched onto the back buffer at the end.
-            game.GraphicsDevice.SetRenderTarget(0, game.RenderBuffer);
-            game.GraphicsDevice.DepthStencilBuffer = null;
+            game.GraphicsDevice.SetRenderTarget(game.RenderBuffer);
 
             game.GraphicsDevice.Clear(ClearOptions.Target, Color.Black, 1, 0);
 
-            game.SpriteBatch.Begin();
+            game.SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
             screens[szCurrentScreen].Draw(game.SpriteBatch);
             switch (szCurrentScreen)
             {
@@ -385,28 +384,28 @@ namespace Neon_Paddles.Screens
                             // Left players are placed starting two and a half panel widths left of
                             // centre, one panel further right for each position in the list. Right
                             // players mirror this from the right side.
-                            int x = (game.RenderBuffer.Width >> 1) - (game.Layouts[(int)Layouts.Panel].Width >> 1) - (game.Layouts[(int)Layouts.Panel].Width << 1) + game.Layouts[(int)Layouts.Panel].Width * game.LeftPlayers.IndexOf(i);
+                            int x = (game.RenderBuffer.Width >> 1) - (game.Layouts[(int)Game1.LayoutsIndex.Panel].Width >> 1) - (game.Layouts[(int)Game1.LayoutsIndex.Panel].Width << 1) + game.Layouts[(int)Game1.LayoutsIndex.Panel].Width * game.LeftPlayers.IndexOf(i);
                             // Each pad has its own row: pad 1 at y=180 and pad 4 at y=720, 180
                             // apart.
                             int y = (AuxFunc.PlayerIndexToNum(i) * 180) + 180;
-                            game.SpriteBatch.Draw(game.Layouts[(int)Layouts.Panel], new Vector2(x,y), Color.White);
-                            Texture2D icon = game.MatchConfig.LeftSticks[AuxFunc.PlayerIndexToNum(i)] ? game.Layouts[(int)Layouts.IconController] : game.Layouts[(int)Layouts.IconKeyboard];
+                            game.SpriteBatch.Draw(game.Layouts[(int)Game1.LayoutsIndex.Panel], new Vector2(x,y), Color.White);
+                            Texture2D icon = game.MatchConfig.LeftSticks[AuxFunc.PlayerIndexToNum(i)] ? game.Layouts[(int)Game1.LayoutsIndex.IconController] : game.Layouts[(int)Game1.LayoutsIndex.IconKeyboard];
                             // The controller icon sits 160 pixels left of the panel; the keyboard
                             // icon sits 7 pixels past its right edge.
-                            int inc = game.MatchConfig.LeftSticks[AuxFunc.PlayerIndexToNum(i)] ? -160 : 7 + game.Layouts[(int)Layouts.Panel].Width;
+                            int inc = game.MatchConfig.LeftSticks[AuxFunc.PlayerIndexToNum(i)] ? -160 : 7 + game.Layouts[(int)Game1.LayoutsIndex.Panel].Width;
                             game.SpriteBatch.Draw(icon, new Vector2(x+inc, y), Color.White);
                         }
                         else if (game.RightPlayers.Contains(i))
                         {
-                            int x = (game.RenderBuffer.Width >> 1) - (game.Layouts[(int)Layouts.Panel].Width >> 1) + (game.Layouts[(int)Layouts.Panel].Width << 1) - game.Layouts[(int)Layouts.Panel].Width * game.RightPlayers.IndexOf(i);
+                            int x = (game.RenderBuffer.Width >> 1) - (game.Layouts[(int)Game1.LayoutsIndex.Panel].Width >> 1) + (game.Layouts[(int)Game1.LayoutsIndex.Panel].Width << 1) - game.Layouts[(int)Game1.LayoutsIndex.Panel].Width * game.RightPlayers.IndexOf(i);
                             int y = (AuxFunc.PlayerIndexToNum(i) * 180) + 180;
-                            game.SpriteBatch.Draw(game.Layouts[(int)Layouts.Panel], new Vector2(x, y), Color.White);
-                            Texture2D icon = game.MatchConfig.LeftSticks[AuxFunc.PlayerIndexToNum(i)] ? game.Layouts[(int)Layouts.IconController] : game.Layouts[(int)Layouts.IconKeyboard];
-                            int inc = game.MatchConfig.LeftSticks[AuxFunc.PlayerIndexToNum(i)] ? -160 : 7 + game.Layouts[(int)Layouts.Panel].Width;
+                            game.SpriteBatch.Draw(game.Layouts[(int)Game1.LayoutsIndex.Panel], new Vector2(x, y), Color.White);
+                            Texture2D icon = game.MatchConfig.LeftSticks[AuxFunc.PlayerIndexToNum(i)] ? game.Layouts[(int)Game1.LayoutsIndex.IconController] : game.Layouts[(int)Game1.LayoutsIndex.IconKeyboard];
+                            int inc = game.MatchConfig.LeftSticks[AuxFunc.PlayerIndexToNum(i)] ? -160 : 7 + game.Layouts[(int)Game1.LayoutsIndex.Panel].Width;
                             game.SpriteBatch.Draw(icon, new Vector2(x + inc, y), Color.White);
                         }
                         else
-                            game.SpriteBatch.Draw(game.Layouts[(int)Layouts.Panel], new Vector2((game.RenderBuffer.Width >> 1) - (game.Layouts[(int)Layouts.Panel].Width >> 1), (AuxFunc.PlayerIndexToNum(i) * 180) + 180), Color.White);
+                            game.SpriteBatch.Draw(game.Layouts[(int)Game1.LayoutsIndex.Panel], new Vector2((game.RenderBuffer.Width >> 1) - (game.Layouts[(int)Game1.LayoutsIndex.Panel].Width >> 1), (AuxFunc.PlayerIndexToNum(i) * 180) + 180), Color.White);
 
                     }
                     break;
@@ -544,13 +543,13 @@ namespace Neon_Paddles.Screens
                     game.SpriteBatch.DrawString(levelfont, nStr, new Vector2(screens[szCurrentScreen].Options[16].Right - levelfont.MeasureString(nStr).X, screens[szCurrentScreen].Options[16].Top - 12), Color.White);
                     break;
                 case "Screen Size":
-                        game.SpriteBatch.Draw(game.Colors[(int)Colors.Gray], game.Config.ScreenArea, Color.LightGray);
+                        game.SpriteBatch.Draw(game.Colors[(int)Game1.ColorsIndex.Gray], game.Config.ScreenArea, Color.LightGray);
                         screens["Screen Size_res"].DrawImages(game.SpriteBatch);
                     break;
                 default:
                     if (szCurrentScreen.Contains("Help_"))
                     {
-                        Texture2D arrow=game.Layouts[(int)Layouts.Arrow];
+                        Texture2D arrow=game.Layouts[(int)Game1.LayoutsIndex.Arrow];
                         int x = game.RenderBuffer.Width - (int)(game.RenderBuffer.Width * 0.1f);
                         int y = game.RenderBuffer.Height - (int)(game.RenderBuffer.Height * 0.1f);
                         float scale = 0.25f;
@@ -570,26 +569,26 @@ namespace Neon_Paddles.Screens
                 // more choices gets left and right arrows.
                 if (screens[szCurrentScreen].SubOptionSelected.OptionsName.Count < 2)
                 {
-                    game.SpriteBatch.Draw(game.Sprites[(int)Sprites.PaddleHorizontal1], new Vector2(screens[szCurrentScreen].SubOptionSelected.Left - (game.Sprites[(int)Sprites.PaddleHorizontal2].Width >> 1), screens[szCurrentScreen].SubOptionSelected.Top + ((screens[szCurrentScreen].SubOptionSelected.Height - game.Sprites[(int)Sprites.PaddleHorizontal1].Height) >> 1)), Color.White);
-                    game.SpriteBatch.Draw(game.Sprites[(int)Sprites.PaddleHorizontal1], new Vector2(screens[szCurrentScreen].SubOptionSelected.Right + (game.Sprites[(int)Sprites.PaddleHorizontal2].Width >> 1) - game.Sprites[(int)Sprites.PaddleHorizontal1].Width, screens[szCurrentScreen].SubOptionSelected.Top + ((screens[szCurrentScreen].SubOptionSelected.Height - game.Sprites[(int)Sprites.PaddleHorizontal1].Height) >> 1)), Color.White);
+                    game.SpriteBatch.Draw(game.Sprites[(int)Game1.SpritesIndex.PaddleHorizontal1], new Vector2(screens[szCurrentScreen].SubOptionSelected.Left - (game.Sprites[(int)Game1.SpritesIndex.PaddleHorizontal2].Width >> 1), screens[szCurrentScreen].SubOptionSelected.Top + ((screens[szCurrentScreen].SubOptionSelected.Height - game.Sprites[(int)Game1.SpritesIndex.PaddleHorizontal1].Height) >> 1)), Color.White);
+                    game.SpriteBatch.Draw(game.Sprites[(int)Game1.SpritesIndex.PaddleHorizontal1], new Vector2(screens[szCurrentScreen].SubOptionSelected.Right + (game.Sprites[(int)Game1.SpritesIndex.PaddleHorizontal2].Width >> 1) - game.Sprites[(int)Game1.SpritesIndex.PaddleHorizontal1].Width, screens[szCurrentScreen].SubOptionSelected.Top + ((screens[szCurrentScreen].SubOptionSelected.Height - game.Sprites[(int)Game1.SpritesIndex.PaddleHorizontal1].Height) >> 1)), Color.White);
                 }
                 else
                 {
-                    game.SpriteBatch.Draw(game.Layouts[(int)Layouts.Arrow], new Rectangle(screens[szCurrentScreen].SubOptionSelected.Left - 20 - screens[szCurrentScreen].SubOptionSelected.Height, screens[szCurrentScreen].SubOptionSelected.Position.Y, screens[szCurrentScreen].SubOptionSelected.Height, screens[szCurrentScreen].SubOptionSelected.Height), Color.White);
-                    game.SpriteBatch.Draw(game.Layouts[(int)Layouts.Arrow], new Rectangle(screens[szCurrentScreen].SubOptionSelected.Right + 20, screens[szCurrentScreen].SubOptionSelected.Top, screens[szCurrentScreen].SubOptionSelected.Height, screens[szCurrentScreen].SubOptionSelected.Height), null, Color.White, 0, Vector2.Zero, SpriteEffects.FlipHorizontally, .5f);
+                    game.SpriteBatch.Draw(game.Layouts[(int)Game1.LayoutsIndex.Arrow], new Rectangle(screens[szCurrentScreen].SubOptionSelected.Left - 20 - screens[szCurrentScreen].SubOptionSelected.Height, screens[szCurrentScreen].SubOptionSelected.Position.Y, screens[szCurrentScreen].SubOptionSelected.Height, screens[szCurrentScreen].SubOptionSelected.Height), Color.White);
+                    game.SpriteBatch.Draw(game.Layouts[(int)Game1.LayoutsIndex.Arrow], new Rectangle(screens[szCurrentScreen].SubOptionSelected.Right + 20, screens[szCurrentScreen].SubOptionSelected.Top, screens[szCurrentScreen].SubOptionSelected.Height, screens[szCurrentScreen].SubOptionSelected.Height), null, Color.White, 0, Vector2.Zero, SpriteEffects.FlipHorizontally, .5f);
                 }
             }
             game.SpriteBatch.End();
 
             // The second batch uses additive blending so the pulsing glow brightens what is
             // already drawn.
-            game.SpriteBatch.Begin(SpriteBlendMode.Additive);
+            game.SpriteBatch.Begin(SpriteSortMode.Deferred, Game1.AdditiveBlend);
             if (screens[szCurrentScreen].Options.Count > 0)
             {
                 if (screens[szCurrentScreen].SubOptionSelected.OptionsName.Count < 2)
                 {
-                    game.SpriteBatch.Draw(game.Sprites[(int)Sprites.PaddleHorizontal2], new Vector2(screens[szCurrentScreen].SubOptionSelected.Left - game.Sprites[(int)Sprites.PaddleHorizontal2].Width + (game.Sprites[(int)Sprites.PaddleHorizontal1].Width >> 1), screens[szCurrentScreen].SubOptionSelected.Top + ((screens[szCurrentScreen].SubOptionSelected.Height - game.Sprites[(int)Sprites.PaddleHorizontal2].Height) >> 1)), new Color(Color.White, (byte)alphaOption));
-                    game.SpriteBatch.Draw(game.Sprites[(int)Sprites.PaddleHorizontal2], new Vector2(screens[szCurrentScreen].SubOptionSelected.Right + (game.Sprites[(int)Sprites.PaddleHorizontal1].Width << 1) + (game.Sprites[(int)Sprites.PaddleHorizontal1].Width >> 1) - (game.Sprites[(int)Sprites.PaddleHorizontal2].Width >> 1), screens[szCurrentScreen].SubOptionSelected.Top + ((screens[szCurrentScreen].SubOptionSelected.Height - game.Sprites[(int)Sprites.PaddleHorizontal2].Height) >> 1)), new Color(Color.White, (byte)alphaOption));
+                    game.SpriteBatch.Draw(game.Sprites[(int)Game1.SpritesIndex.PaddleHorizontal2], new Vector2(screens[szCurrentScreen].SubOptionSelected.Left - game.Sprites[(int)Game1.SpritesIndex.PaddleHorizontal2].Width + (game.Sprites[(int)Game1.SpritesIndex.PaddleHorizontal1].Width >> 1), screens[szCurrentScreen].SubOptionSelected.Top + ((screens[szCurrentScreen].SubOptionSelected.Height - game.Sprites[(int)Game1.SpritesIndex.PaddleHorizontal2].Height) >> 1)), new Color(Color.White, (byte)alphaOption));
+                    game.SpriteBatch.Draw(game.Sprites[(int)Game1.SpritesIndex.PaddleHorizontal2], new Vector2(screens[szCurrentScreen].SubOptionSelected.Right + (game.Sprites[(int)Game1.SpritesIndex.PaddleHorizontal1].Width << 1) + (game.Sprites[(int)Game1.SpritesIndex.PaddleHorizontal1].Width >> 1) - (game.Sprites[(int)Game1.SpritesIndex.PaddleHorizontal2].Width >> 1), screens[szCurrentScreen].SubOptionSelected.Top + ((screens[szCurrentScreen].SubOptionSelected.Height - game.Sprites[(int)Game1.SpritesIndex.PaddleHorizontal2].Height) >> 1)), new Color(Color.White, (byte)alphaOption));
                 }
                 game.SpriteBatch.Draw(screens[szCurrentScreen].SubOptionSelected.MainOption.ImageTexture, new Rectangle(screens[szCurrentScreen].SubOptionSelected.MainOption.Position.X, screens[szCurrentScreen].SubOptionSelected.MainOption.Position.Y, screens[szCurrentScreen].SubOptionSelected.MainOption.Width, screens[szCurrentScreen].SubOptionSelected.MainOption.Height), new Color(Color.White, (byte)alphaOption));
             }
@@ -597,11 +596,10 @@ namespace Neon_Paddles.Screens
             game.SpriteBatch.End();
 
             //Draw to window
-            game.GraphicsDevice.SetRenderTarget(0, null);
-            game.GraphicsDevice.DepthStencilBuffer = null;
-            game.SpriteBatch.Begin();
+            game.GraphicsDevice.SetRenderTarget(null);
+            game.SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
             
-            game.SpriteBatch.Draw(game.RenderBuffer.GetTexture(), new Rectangle(0, 0, game.GraphicsDevice.PresentationParameters.BackBufferWidth, game.GraphicsDevice.PresentationParameters.BackBufferHeight), Color.White);
+            game.SpriteBatch.Draw(game.RenderBuffer, new Rectangle(0, 0, game.GraphicsDevice.PresentationParameters.BackBufferWidth, game.GraphicsDevice.PresentationParameters.BackBufferHeight), Color.White);
             
             game.SpriteBatch.End();
             base.Draw(gameTime);
@@ -613,32 +611,32 @@ namespace Neon_Paddles.Screens
         /// </summary>
         private void ConfigCommon(string screen)
         {
-            game.MatchConfig.PaddlesSize[(int)Game1.MatchConfiguration.PaddlesPosition.Player1] = (screens[screen].Options[0].OptionSelected == (int)PaddlesConfigType.SingleLarge || screens[screen].Options[0].OptionSelected == (int)PaddlesConfigType.DoubleLarge) ? PaddleSizes.Large : PaddleSizes.Small;
-            game.MatchConfig.PaddlesSize[(int)Game1.MatchConfiguration.PaddlesPosition.Player2] = (screens[screen].Options[0].OptionSelected == (int)PaddlesConfigType.SingleLarge || screens[screen].Options[0].OptionSelected == (int)PaddlesConfigType.DoubleLarge) ? PaddleSizes.Large : PaddleSizes.Small;
+            game.MatchConfig.PaddlesSize[(int)Game1.MatchConfiguration.PaddlesPosition.Player1] = (screens[screen].Options[0].OptionSelected == (int)PaddlesConfigType.SingleLarge || screens[screen].Options[0].OptionSelected == (int)PaddlesConfigType.DoubleLarge) ? PaddleSizes.Large : PaddleSizes.Short;
+            game.MatchConfig.PaddlesSize[(int)Game1.MatchConfiguration.PaddlesPosition.Player2] = (screens[screen].Options[0].OptionSelected == (int)PaddlesConfigType.SingleLarge || screens[screen].Options[0].OptionSelected == (int)PaddlesConfigType.DoubleLarge) ? PaddleSizes.Large : PaddleSizes.Short;
 
             game.MatchConfig.PaddlesNumber[0] = screens[screen].Options[0].OptionSelected == (int)PaddlesConfigType.SingleLarge || screens[screen].Options[0].OptionSelected == (int)PaddlesConfigType.SingleShort ? 1 : 2;
             game.MatchConfig.PaddlesController[0] = game.LeftPlayers[0];
             // With a single left player, both left paddles use the same pad.
             game.MatchConfig.PaddlesController[1] = game.LeftPlayers.Count > 1 ? game.LeftPlayers[1] : game.LeftPlayers[0];
-            EnergyChargeSpeed[] speeds = { EnergyChargeSpeed.None, EnergyChargeSpeed.Normal, EnergyChargeSpeed.Fast, EnergyChargeSpeed.VeryFast };
+            EnergyChargeSpeed[] speeds = { EnergyChargeSpeed.None, EnergyChargeSpeed.Slow, EnergyChargeSpeed.Medium, EnergyChargeSpeed.Fast };
             game.StageConfig.EnergyChargeSpeeds[0] = speeds[screens[screen].Options[1].OptionSelected];
-            SidesType[] goalposts = { SidesType.None, SidesType.BothTop, SidesType.BothBottom, SidesType.RightTopOppositeLeftBottom };
+            SidesType[] goalposts = { SidesType.None, SidesType.Left, SidesType.Right, SidesType.Both };
             game.StageConfig.GoalPosts = goalposts[screens[screen].Options[8].OptionSelected];
-            UpDownType[] obstacles = { UpDownType.None, UpDownType.Bottom, UpDownType.Top, UpDownType.BothOpposite };
+            UpDownType[] obstacles = { UpDownType.None, UpDownType.Up, UpDownType.Down, UpDownType.Both };
             game.StageConfig.Obstacles = obstacles[screens[screen].Options[9].OptionSelected];
-            PaddleAutoType[] autocenter = { PaddleAutoType.None, PaddleAutoType.Center, PaddleAutoType.Side };
+            PaddleAutoType[] autocenter = { PaddleAutoType.None, PaddleAutoType.Fixed, PaddleAutoType.Move };
             game.StageConfig.PaddleCenter = autocenter[screens[screen].Options[10].OptionSelected];
             Background3DType[] effect = { Background3DType.StarshipCorridor, Background3DType.TurboSphere, default(Background3DType) };
             game.MatchConfig.Scenario = effect[screens[screen].Options[11].OptionSelected];
 
-            game.StageConfig.SidebandTypes[(int)Game1.StageConfiguration.SidebandLocation.Left] = screens[screen].Options[12].OptionSelected > 0 ? SidebandType.Normal : SidebandType.None;
+            game.StageConfig.SidebandTypes[(int)Game1.StageConfiguration.SidebandLocation.Left] = screens[screen].Options[12].OptionSelected > 0 ? SidebandType.Move : SidebandType.Fixed;
             // Index times 5 gives the move probability, so 20 gives 100. Periods are the index
             // times 60.
             game.StageConfig.SidebandMoveProbabilities[(int)Game1.StageConfiguration.SidebandLocation.Left] = screens[screen].Options[12].OptionSelected * 5;
             game.StageConfig.SidebandMovePeriods[(int)Game1.StageConfiguration.SidebandLocation.Left] = screens[screen].Options[13].OptionSelected * 60;
-            SidebandSpeed[] sidebandspeeds = { SidebandSpeed.Neutral, SidebandSpeed.Hard, SidebandSpeed.Expert };
+            SidebandSpeed[] sidebandspeeds = { SidebandSpeed.Slow, SidebandSpeed.Medium, SidebandSpeed.Fast };
             game.StageConfig.SidebandSpeeds[0] = sidebandspeeds[screens[screen].Options[14].OptionSelected];
-            game.StageConfig.SidebandTypes[(int)Game1.StageConfiguration.SidebandLocation.Right] = screens[screen].Options[15].OptionSelected > 0 ? SidebandType.Normal : SidebandType.None;
+            game.StageConfig.SidebandTypes[(int)Game1.StageConfiguration.SidebandLocation.Right] = screens[screen].Options[15].OptionSelected > 0 ? SidebandType.Move : SidebandType.Fixed;
             game.StageConfig.SidebandMoveProbabilities[(int)Game1.StageConfiguration.SidebandLocation.Right] = screens[screen].Options[15].OptionSelected * 5;
             game.StageConfig.SidebandMovePeriods[(int)Game1.StageConfiguration.SidebandLocation.Right] = screens[screen].Options[16].OptionSelected * 60;
             game.StageConfig.SidebandSpeeds[1] = sidebandspeeds[screens[screen].Options[17].OptionSelected];
@@ -705,7 +703,7 @@ namespace Neon_Paddles.Screens
 
             if (dialogResult.HasValue)
             {
-                DoAction(GameOption.Actions.LoadScreen, "Controllers Config");
+                DoAction(GameOption.Actions.GoToMenuScreenLayout, "Controllers Config");
                 if (dialogResult == 0)
                 {
                     screens["Config_Score Mode"].Options[0].OptionSelected = 14;
@@ -729,7 +727,7 @@ namespace Neon_Paddles.Screens
         {
             switch (action)
             {
-                case GameOption.Actions.LoadScreen:
+                case GameOption.Actions.GoToMenuScreenLayout:
                     if (Guide.IsTrialMode)
                         switch (szCurrentScreen)
                         {
@@ -772,11 +770,11 @@ namespace Neon_Paddles.Screens
 
 
                     break;
-                case GameOption.Actions.Play:
+                case GameOption.Actions.PlayGame:
                     game.IsTrial = Guide.IsTrialMode;
-                    BallSpeeds[] ballspeeds = { BallSpeeds.Normal, BallSpeeds.Fast, BallSpeeds.VeryFast };
-                    BallAngleType[] angletypes = { BallAngleType.Random, BallAngleType.Small, BallAngleType.Normal };
-                    EnergyChargeSpeed[] chargespeeds = { EnergyChargeSpeed.None, EnergyChargeSpeed.Normal, EnergyChargeSpeed.Fast, EnergyChargeSpeed.VeryFast };
+                    BallSpeeds[] ballspeeds = { BallSpeeds.Slow, BallSpeeds.Medium, BallSpeeds.Fast };
+                    BallAngleType[] angletypes = { BallAngleType.Low, BallAngleType.Medium, BallAngleType.High };
+                    EnergyChargeSpeed[] chargespeeds = { EnergyChargeSpeed.None, EnergyChargeSpeed.Slow, EnergyChargeSpeed.Medium, EnergyChargeSpeed.Fast };
                     switch (screens["Play"].OptionSelected)
                     {
                         case 0:
@@ -790,8 +788,8 @@ namespace Neon_Paddles.Screens
                             {
                                 game.MatchConfig.Mode = Game1.MatchConfiguration.GameMode.Score;
                                 game.MatchConfig.Level = screens["Config_Score Mode"].Options[0].OptionSelected;
-                                game.MatchConfig.PaddlesSize[(int)Game1.MatchConfiguration.PaddlesPosition.Player1] = (screens["Config_Score Mode"].Options[1].OptionSelected == (int)PaddlesConfigType.SingleLarge || screens["Config_Score Mode"].Options[1].OptionSelected == (int)PaddlesConfigType.DoubleLarge) ? PaddleSizes.Large : PaddleSizes.Small;
-                                game.MatchConfig.PaddlesSize[(int)Game1.MatchConfiguration.PaddlesPosition.Player2] = (screens["Config_Score Mode"].Options[1].OptionSelected == (int)PaddlesConfigType.SingleLarge || screens["Config_Score Mode"].Options[1].OptionSelected == (int)PaddlesConfigType.DoubleLarge) ? PaddleSizes.Large : PaddleSizes.Small;
+                                game.MatchConfig.PaddlesSize[(int)Game1.MatchConfiguration.PaddlesPosition.Player1] = (screens["Config_Score Mode"].Options[1].OptionSelected == (int)PaddlesConfigType.SingleLarge || screens["Config_Score Mode"].Options[1].OptionSelected == (int)PaddlesConfigType.DoubleLarge) ? PaddleSizes.Large : PaddleSizes.Short;
+                                game.MatchConfig.PaddlesSize[(int)Game1.MatchConfiguration.PaddlesPosition.Player2] = (screens["Config_Score Mode"].Options[1].OptionSelected == (int)PaddlesConfigType.SingleLarge || screens["Config_Score Mode"].Options[1].OptionSelected == (int)PaddlesConfigType.DoubleLarge) ? PaddleSizes.Large : PaddleSizes.Short;
                                 game.MatchConfig.PaddlesNumber[0] = screens["Config_Score Mode"].Options[1].OptionSelected == (int)PaddlesConfigType.SingleLarge || screens["Config_Score Mode"].Options[1].OptionSelected == (int)PaddlesConfigType.SingleShort ? 1 : 2;
                                 game.MatchConfig.PaddlesController[0] = game.LeftPlayers[0];
                                 game.MatchConfig.PaddlesController[1] = game.LeftPlayers.Count > 1 ? game.LeftPlayers[1] : game.LeftPlayers[0];
@@ -813,8 +811,8 @@ namespace Neon_Paddles.Screens
                             else
                             {
                                 ConfigCommon("Config_Versus Mode");
-                                game.MatchConfig.PaddlesSize[(int)Game1.MatchConfiguration.PaddlesPosition.Player3] = (screens["Config_Versus Mode"].Options[2].OptionSelected == (int)PaddlesConfigType.SingleLarge || screens["Config_Versus Mode"].Options[2].OptionSelected == (int)PaddlesConfigType.DoubleLarge) ? PaddleSizes.Large : PaddleSizes.Small;
-                                game.MatchConfig.PaddlesSize[(int)Game1.MatchConfiguration.PaddlesPosition.Player4] = (screens["Config_Versus Mode"].Options[2].OptionSelected == (int)PaddlesConfigType.SingleLarge || screens["Config_Versus Mode"].Options[2].OptionSelected == (int)PaddlesConfigType.DoubleLarge) ? PaddleSizes.Large : PaddleSizes.Small;
+                                game.MatchConfig.PaddlesSize[(int)Game1.MatchConfiguration.PaddlesPosition.Player3] = (screens["Config_Versus Mode"].Options[2].OptionSelected == (int)PaddlesConfigType.SingleLarge || screens["Config_Versus Mode"].Options[2].OptionSelected == (int)PaddlesConfigType.DoubleLarge) ? PaddleSizes.Large : PaddleSizes.Short;
+                                game.MatchConfig.PaddlesSize[(int)Game1.MatchConfiguration.PaddlesPosition.Player4] = (screens["Config_Versus Mode"].Options[2].OptionSelected == (int)PaddlesConfigType.SingleLarge || screens["Config_Versus Mode"].Options[2].OptionSelected == (int)PaddlesConfigType.DoubleLarge) ? PaddleSizes.Large : PaddleSizes.Short;
                                 game.MatchConfig.PaddlesNumber[1] = screens["Config_Versus Mode"].Options[2].OptionSelected == (int)PaddlesConfigType.SingleLarge || screens["Config_Versus Mode"].Options[2].OptionSelected == (int)PaddlesConfigType.SingleShort ? 1 : 2;
                                 // Right-side controllers are filled from the end: the first right
                                 // player drives paddle 3, and the second drives paddle 2, or
@@ -828,7 +826,7 @@ namespace Neon_Paddles.Screens
 
                                 game.MatchConfig.PointsToWin = (screens["Config_Versus Mode"].Options[6].OptionSelected + 1) * 5;
                                 
-                                ServeType[] serves = { ServeType.Alternate, ServeType.Loser , ServeType.Winner };
+                                ServeType[] serves = { ServeType.Left, ServeType.Right, ServeType.Random };
                                 game.MatchConfig.Serve = serves[screens["Config_Versus Mode"].Options[7].OptionSelected];
 
                                 Game1.mutexMessages.WaitOne(); game.Messages.Add(new Game1.Message(Game1.Message.MessageType.GameScreen, null)); Game1.mutexMessages.ReleaseMutex();
@@ -847,10 +845,10 @@ namespace Neon_Paddles.Screens
                                 ConfigCommon("Config_Practice Mode");
                                 game.StageConfig.BallSpeed = ballspeeds[screens["Config_Practice Mode"].Options[2].OptionSelected];
                                 game.StageConfig.BallAngle = angletypes[screens["Config_Practice Mode"].Options[3].OptionSelected];
-                                game.StageConfig.WallType = screens["Config_Practice Mode"].Options[4].OptionSelected > 0 ? WallTypes.Normal : WallTypes.None;
+                                game.StageConfig.WallType = screens["Config_Practice Mode"].Options[4].OptionSelected > 0 ? WallTypes.Move : WallTypes.Fixed;
                                 game.StageConfig.WallProbability = screens["Config_Practice Mode"].Options[4].OptionSelected * 5;
                                 game.StageConfig.WallPeriod = screens["Config_Practice Mode"].Options[5].OptionSelected*60;
-                                WallSpeeds[] wallspeeds = { WallSpeeds.Neutral, WallSpeeds.Hard, WallSpeeds.Expert };
+                                WallSpeeds[] wallspeeds = { WallSpeeds.Slow, WallSpeeds.Medium, WallSpeeds.Fast };
                                 game.StageConfig.WallSpeed=wallspeeds[screens["Config_Practice Mode"].Options[6].OptionSelected];
                                 game.StageConfig.EnergyChargeSpeeds[1] = chargespeeds[screens["Config_Practice Mode"].Options[7].OptionSelected];
                                 Game1.mutexMessages.WaitOne(); game.Messages.Add(new Game1.Message(Game1.Message.MessageType.GameScreen, null)); Game1.mutexMessages.ReleaseMutex();

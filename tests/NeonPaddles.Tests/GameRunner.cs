@@ -1,0 +1,149 @@
+// Test helper: runs the real Game1 on a thread of its own, with its storage in a fresh folder, and
+// plugs in virtual SDL gamepads to press its buttons (shared/INPUT.md).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using System.Threading;
+using Microsoft.Xna.Framework;
+using Neon_Paddles;
+using Neon_Paddles.Screens;
+using Xunit;
+
+namespace NeonPaddles.Tests
+{
+    public sealed class GameRunner : IDisposable
+    {
+        [DllImport("libSDL2-2.0.so.0")] static extern int SDL_JoystickAttachVirtual(int type, int naxes, int nbuttons, int nhats);
+        [DllImport("libSDL2-2.0.so.0")] static extern int SDL_JoystickDetachVirtual(int deviceIndex);
+        [DllImport("libSDL2-2.0.so.0")] static extern IntPtr SDL_JoystickOpen(int deviceIndex);
+        [DllImport("libSDL2-2.0.so.0")] static extern int SDL_JoystickSetVirtualButton(IntPtr joystick, int button, byte value);
+        [DllImport("libSDL2-2.0.so.0")] static extern int SDL_JoystickSetVirtualAxis(IntPtr joystick, int axis, short value);
+
+        public const int A = 0, B = 1, X = 2, Y = 3, Back = 4, Start = 6, LeftShoulder = 9, RightShoulder = 10,
+            DPadUp = 11, DPadDown = 12, DPadLeft = 13, DPadRight = 14;
+        public const int LeftY = 1, RightY = 3, LeftTrigger = 4, RightTrigger = 5;
+
+        readonly Thread thread;
+        readonly List<int> pads = new List<int>();
+        Exception failure;
+
+        public Game1 Game { get; private set; }
+        public string Storage { get; private set; }
+
+        public GameRunner(string storage = null)
+        {
+            Storage = storage ?? Directory.CreateTempSubdirectory("storage").FullName;
+            Environment.SetEnvironmentVariable("XNA_STORAGE_ROOT", Storage);
+            MenuScreen.mainPlayerIndex = null;
+
+            thread = new Thread(() =>
+            {
+                try
+                {
+                    using (Game = new Game1())
+                    {
+                        Game.Run();
+                    }
+                }
+                catch (Exception e)
+                {
+                    failure = e;
+                }
+            });
+            thread.Start();
+            WaitUntil(() => Game != null && Game.Config != null, "the game to initialise");
+        }
+
+        /// <summary>
+        /// Plugs in a virtual gamepad; each one takes the next PlayerIndex.
+        /// </summary>
+        public IntPtr AttachPad()
+        {
+            int index = SDL_JoystickAttachVirtual(1, 6, 15, 0);
+            pads.Add(index);
+            IntPtr pad = SDL_JoystickOpen(index);
+            Thread.Sleep(300);
+            return pad;
+        }
+
+        public void Press(IntPtr pad, int button)
+        {
+            SDL_JoystickSetVirtualButton(pad, button, 1);
+            Thread.Sleep(150);
+            SDL_JoystickSetVirtualButton(pad, button, 0);
+            Thread.Sleep(150);
+        }
+
+        public void Hold(IntPtr pad, int button, bool down)
+        {
+            SDL_JoystickSetVirtualButton(pad, button, (byte)(down ? 1 : 0));
+            Thread.Sleep(150);
+        }
+
+        public void Axis(IntPtr pad, int axis, short value)
+        {
+            SDL_JoystickSetVirtualAxis(pad, axis, value);
+            Thread.Sleep(150);
+        }
+
+        public void WaitUntil(Func<bool> condition, string what, int seconds = 60)
+        {
+            DateTime end = DateTime.Now.AddSeconds(seconds);
+            while (true)
+            {
+                Assert.True(failure == null, "the game failed: " + failure);
+                try
+                {
+                    if (condition())
+                    {
+                        return;
+                    }
+                }
+                catch (Exception)
+                {
+                    // The game thread may be changing what the condition reads.
+                }
+                Assert.True(DateTime.Now < end, "timed out waiting for " + what);
+                Thread.Sleep(50);
+            }
+        }
+
+        /// <summary>
+        /// The menu layout the menu screen shows, or null when no menu is up.
+        /// </summary>
+        public string Menu
+        {
+            get
+            {
+                MenuScreen menu = Game.Components.OfType<MenuScreen>().FirstOrDefault();
+                return menu == null ? null : (string)typeof(MenuScreen).GetField("szCurrentScreen", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(menu);
+            }
+        }
+
+        public T Screen<T>() where T : class
+        {
+            return Game.Components.OfType<T>().FirstOrDefault();
+        }
+
+        public object Field(object owner, string name)
+        {
+            return owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+        }
+
+        public void Dispose()
+        {
+            if (Game != null)
+            {
+                Game.Exit();
+            }
+            thread.Join(TimeSpan.FromSeconds(20));
+            foreach (int index in pads)
+            {
+                SDL_JoystickDetachVirtual(index);
+            }
+        }
+    }
+}
