@@ -100,8 +100,8 @@ namespace Neon_Paddles
                 audioEngine = new AudioEngine(AudioEngineFileName);
                 waveBank = new WaveBank(audioEngine, WaveBankFileName);
                 soundBank = new SoundBank(audioEngine, SoundBankFileName);
-                // The music wave bank is streamed, read from offset 0 with a 16 packet size.
-                musicWaveBank = new WaveBank(audioEngine, WaveMusicFileName, 0, 16);
+                // MonoGame DesktopGL has no XACT streaming, so the music wave bank is loaded whole.
+                musicWaveBank = new WaveBank(audioEngine, WaveMusicFileName);
                 musicSoundBank = new SoundBank(audioEngine, SoundMusicFileName);
 
                 audioEngine.Update();

@@ -97,7 +97,7 @@ namespace Neon_Paddles.Gameplay
         }
 
         public PaddleEnergy Energy
-        { get; private set; }
+        { get; protected set; }
 
         /// <summary>
         /// Number of sub-steps this frame for this paddle's movement; full stick deflection with

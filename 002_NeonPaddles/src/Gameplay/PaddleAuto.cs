@@ -21,6 +21,7 @@ namespace Neon_Paddles.Gameplay
             this.sprite = sprite;
             this.spriteAura = spriteAura;
             Type = type;
+            Energy = new PaddleEnergy();
             AuraAlpha = 159;
             // The bat starts horizontally at x = 940, the same line where the curve shot flips,
             // and is centred vertically on a 1080-pixel court.

@@ -711,17 +711,17 @@ namespace Neon_Paddles.Screens
                         if (CheckNewInputState(paddle.PaddleInput.State.InputState, paddle.LastInputState, Input.InputState.ButtonA))
                         {
                             // Only a paddle on the serving side can start play with A. Its first
-                            // collision's type tells which side it is on.
+                            // collision faces the court: Right for the left side, Left for the right.
                             if (bBeginLeft == true)
                             {
-                                if (paddle.Collisions[0].Type == Collision.CollisionType.Left)
+                                if (paddle.Collisions[0].Type == Collision.CollisionType.Right)
                                 {
                                     state = State.Playing;
                                 }
                             }
                             else
                             {
-                                if (paddle.Collisions[0].Type == Collision.CollisionType.Right)
+                                if (paddle.Collisions[0].Type == Collision.CollisionType.Left)
                                 {
                                     state = State.Playing;
                                 }

@@ -145,16 +145,14 @@ namespace Neon_Paddles.Screens
                 return;
             }
 
-            // Each plain Left/Right check is followed by a wider check that also includes
-            // DPadLeft/DPadRight. If those two wider checks also match a plain Left/Right press,
-            // one press moves the value by 11, and a D-pad press alone moves it by 10.
+            // The stick and the D-pad move the value by 1; the D-pad moves it 10 further.
             if (input.CheckNewInputState(MenuInput.InputState.Left) && screens[szCurrentScreen].Options.Count > 0)
                 screens[szCurrentScreen].SubOptionSelected.OptionSelected -= 1;
             if (input.CheckNewInputState(MenuInput.InputState.Right) && screens[szCurrentScreen].Options.Count > 0)
                 screens[szCurrentScreen].SubOptionSelected.OptionSelected += 1;
-            if (input.CheckNewInputState(MenuInput.InputState.Left | MenuInput.InputState.DPadLeft) && screens[szCurrentScreen].Options.Count > 0)
+            if (input.CheckNewInputState(MenuInput.InputState.DPadLeft) && screens[szCurrentScreen].Options.Count > 0)
                 screens[szCurrentScreen].SubOptionSelected.OptionSelected -= 10;
-            if (input.CheckNewInputState(MenuInput.InputState.Right | MenuInput.InputState.DPadRight) && screens[szCurrentScreen].Options.Count > 0)
+            if (input.CheckNewInputState(MenuInput.InputState.DPadRight) && screens[szCurrentScreen].Options.Count > 0)
                 screens[szCurrentScreen].SubOptionSelected.OptionSelected += 10;
             if (input.CheckNewInputState(MenuInput.InputState.Down))
                 screens[szCurrentScreen].OptionSelected += 1;
