@@ -14,56 +14,83 @@ using Xunit;
 
 namespace NeonPaddles.Tests
 {
-    public sealed class GameRunner : IDisposable
+    public sealed class GameRunner
     {
         [DllImport("libSDL2-2.0.so.0")] static extern int SDL_JoystickAttachVirtual(int type, int naxes, int nbuttons, int nhats);
-        [DllImport("libSDL2-2.0.so.0")] static extern int SDL_JoystickDetachVirtual(int deviceIndex);
         [DllImport("libSDL2-2.0.so.0")] static extern IntPtr SDL_JoystickOpen(int deviceIndex);
         [DllImport("libSDL2-2.0.so.0")] static extern int SDL_JoystickSetVirtualButton(IntPtr joystick, int button, byte value);
         [DllImport("libSDL2-2.0.so.0")] static extern int SDL_JoystickSetVirtualAxis(IntPtr joystick, int axis, short value);
 
-        public const int A = 0, B = 1, X = 2, Y = 3, Back = 4, Start = 6, LeftShoulder = 9, RightShoulder = 10,
+        public const int A = 0, B = 1, X = 2, Y = 3, Back = 4, StartButton = 6, LeftShoulder = 9, RightShoulder = 10,
             DPadUp = 11, DPadDown = 12, DPadLeft = 13, DPadRight = 14;
         public const int LeftY = 1, RightY = 3, LeftTrigger = 4, RightTrigger = 5;
 
-        readonly Thread thread;
-        readonly List<int> pads = new List<int>();
+        // MonoGame cannot start a second game in one process, so every test shares this one.
+        static GameRunner shared;
+        readonly List<IntPtr> pads = new List<IntPtr>();
         Exception failure;
 
         public Game1 Game { get; private set; }
         public string Storage { get; private set; }
 
-        public GameRunner(string storage = null)
+        GameRunner()
         {
-            Storage = storage ?? Directory.CreateTempSubdirectory("storage").FullName;
+            Storage = Directory.CreateTempSubdirectory("storage").FullName;
             Environment.SetEnvironmentVariable("XNA_STORAGE_ROOT", Storage);
-            MenuScreen.mainPlayerIndex = null;
 
-            thread = new Thread(() =>
+            Thread thread = new Thread(() =>
             {
                 try
                 {
-                    using (Game = new Game1())
-                    {
-                        Game.Run();
-                    }
+                    Game = new Game1();
+                    Game.Run();
                 }
                 catch (Exception e)
                 {
                     failure = e;
                 }
             });
+            thread.IsBackground = true;
             thread.Start();
             WaitUntil(() => Game != null && Game.Config != null, "the game to initialise");
         }
 
         /// <summary>
+        /// The running game, sent back to the Press Start screen with no main player.
+        /// </summary>
+        public static GameRunner Start()
+        {
+            if (shared == null)
+            {
+                shared = new GameRunner();
+            }
+            shared.WaitUntil(() => shared.Game.MaincontentLoaded && !Microsoft.Xna.Framework.GamerServices.Guide.IsVisible, "the content and no open box");
+            MenuScreen.mainPlayerIndex = null;
+            Game1.mutexMessages.WaitOne();
+            shared.Game.Messages.Add(new Game1.Message(Game1.Message.MessageType.MenuScreen, "Press Start"));
+            Game1.mutexMessages.ReleaseMutex();
+            shared.WaitUntil(() => shared.Menu == "Press Start", "the Press Start screen");
+            return shared;
+        }
+
+        /// <summary>
+        /// The virtual gamepad for that player, plugged in the first time it is asked for.
+        /// </summary>
+        public IntPtr Pad(PlayerIndex player)
+        {
+            while (pads.Count <= (int)player)
+            {
+                pads.Add(AttachPad());
+            }
+            return pads[(int)player];
+        }
+
+        /// <summary>
         /// Plugs in a virtual gamepad; each one takes the next PlayerIndex.
         /// </summary>
-        public IntPtr AttachPad()
+        IntPtr AttachPad()
         {
             int index = SDL_JoystickAttachVirtual(1, 6, 15, 0);
-            pads.Add(index);
             IntPtr pad = SDL_JoystickOpen(index);
             Thread.Sleep(300);
             return pad;
@@ -131,19 +158,6 @@ namespace NeonPaddles.Tests
         public object Field(object owner, string name)
         {
             return owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
-        }
-
-        public void Dispose()
-        {
-            if (Game != null)
-            {
-                Game.Exit();
-            }
-            thread.Join(TimeSpan.FromSeconds(20));
-            foreach (int index in pads)
-            {
-                SDL_JoystickDetachVirtual(index);
-            }
         }
     }
 }

@@ -1,4 +1,5 @@
 using Microsoft.Xna.Framework.GamerServices;
+using Neon_Paddles;
 using Xunit;
 
 namespace NeonPaddles.Tests
@@ -6,13 +7,11 @@ namespace NeonPaddles.Tests
     public class StartTests
     {
         [Fact]
-        public void TheGameStartsWithTheGamerServicesComponentFirst()
+        public void TheGameLoadsItsContentAndReachesPressStart()
         {
-            using (GameRunner runner = new GameRunner())
-            {
-                runner.WaitUntil(() => runner.Game.Components.Count > 0, "the components");
-                Assert.IsType<GamerServicesComponent>(runner.Game.Components[0]);
-            }
+            GameRunner runner = GameRunner.Start();
+            Assert.IsType<GamerServicesComponent>(runner.Game.Components[0]);
+            Assert.DoesNotContain(Game1.OperationType.LoadingError, runner.Game.Operations);
         }
     }
 }

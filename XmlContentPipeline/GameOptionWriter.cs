@@ -1,0 +1,30 @@
+#region Using Statements
+using Microsoft.Xna.Framework.Content.Pipeline;
+using Microsoft.Xna.Framework.Content.Pipeline.Serialization.Compiler;
+using XmlContentShared;
+#endregion
+
+namespace XmlContentPipeline
+{
+    /// <summary>
+    /// Writes a menu option in GameOptionTypeReader's order: main image, action, description,
+    /// total width, then the sub-option names.
+    /// </summary>
+    [ContentTypeWriter]
+    public class GameOptionWriter : ContentTypeWriter<GameOption>
+    {
+        protected override void Write(ContentWriter output, GameOption value)
+        {
+            output.WriteObject(value.MainOption);
+            output.Write((int)value.Action);
+            output.Write(value.ActionDescription ?? "");
+            output.Write(value.TotalWidth);
+            output.WriteObject(value.OptionsName);
+        }
+
+        public override string GetRuntimeReader(TargetPlatform targetPlatform)
+        {
+            return typeof(GameOptionTypeReader).AssemblyQualifiedName;
+        }
+    }
+}
