@@ -7,8 +7,7 @@ using XmlContentShared;
 namespace XmlContentPipeline
 {
     /// <summary>
-    /// Writes a menu option in GameOptionTypeReader's order: main image, action, description,
-    /// total width, then the sub-option names.
+    /// Writes a menu option in the order GameOptionTypeReader reads it.
     /// </summary>
     [ContentTypeWriter]
     public class GameOptionWriter : ContentTypeWriter<GameOption>
@@ -17,14 +16,14 @@ namespace XmlContentPipeline
         {
             output.WriteObject(value.MainOption);
             output.Write((int)value.Action);
-            output.Write(value.ActionDescription ?? "");
+            output.Write(value.ActionDescription);
             output.Write(value.TotalWidth);
             output.WriteObject(value.OptionsName);
         }
 
         public override string GetRuntimeReader(TargetPlatform targetPlatform)
         {
-            return typeof(GameOptionTypeReader).AssemblyQualifiedName;
+            return "XmlContentShared.GameOptionTypeReader, XmlContentShared";
         }
     }
 }

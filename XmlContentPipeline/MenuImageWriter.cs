@@ -7,7 +7,8 @@ using XmlContentShared;
 namespace XmlContentPipeline
 {
     /// <summary>
-    /// Writes a menu image in MenuImageTypeReader's order: image name, position, zoom.
+    /// Writes a menu image in the order MenuImageTypeReader reads it. The raw position is written,
+    /// so a negative (centring) coordinate stays negative.
     /// </summary>
     [ContentTypeWriter]
     public class MenuImageWriter : ContentTypeWriter<MenuImage>
@@ -21,7 +22,7 @@ namespace XmlContentPipeline
 
         public override string GetRuntimeReader(TargetPlatform targetPlatform)
         {
-            return typeof(MenuImageTypeReader).AssemblyQualifiedName;
+            return "XmlContentShared.MenuImageTypeReader, XmlContentShared";
         }
     }
 }

@@ -7,7 +7,7 @@ using XmlContentShared;
 namespace XmlContentPipeline
 {
     /// <summary>
-    /// Writes a menu screen in MenuScreenLayoutTypeReader's order: images, options, back screen.
+    /// Writes a menu screen in the order MenuScreenLayoutTypeReader reads it: images, options, Back.
     /// </summary>
     [ContentTypeWriter]
     public class MenuScreenLayoutWriter : ContentTypeWriter<MenuScreenLayout>
@@ -16,12 +16,12 @@ namespace XmlContentPipeline
         {
             output.WriteObject(value.Images);
             output.WriteObject(value.Options);
-            output.Write(value.Back ?? "");
+            output.Write(value.Back);
         }
 
         public override string GetRuntimeReader(TargetPlatform targetPlatform)
         {
-            return typeof(MenuScreenLayoutTypeReader).AssemblyQualifiedName;
+            return "XmlContentShared.MenuScreenLayoutTypeReader, XmlContentShared";
         }
     }
 }

@@ -7,7 +7,7 @@ using XmlContentShared;
 namespace XmlContentPipeline
 {
     /// <summary>
-    /// Writes a stage in StageConfigTypeReader's order, enums as Int32 and arrays as objects.
+    /// Writes a stage in the order StageConfigTypeReader reads it; enums go out as Int32.
     /// </summary>
     [ContentTypeWriter]
     public class StageConfigWriter : ContentTypeWriter<StageConfig>
@@ -16,15 +16,19 @@ namespace XmlContentPipeline
         {
             output.Write((int)value.PaddleSize);
             output.WriteObject(value.EnergyChargeSpeeds);
+
             output.Write((int)value.GoalPosts);
             output.Write((int)value.Obstacles);
             output.Write((int)value.PaddleCenter);
+
             output.WriteObject(value.SidebandTypes);
             output.WriteObject(value.SidebandSpeeds);
             output.WriteObject(value.SidebandMovePeriods);
             output.WriteObject(value.SidebandMoveProbabilities);
+
             output.Write((int)value.BallAngle);
             output.Write((int)value.BallSpeed);
+
             output.Write((int)value.WallType);
             output.Write((int)value.WallSpeed);
             output.Write(value.WallPeriod);
@@ -33,7 +37,7 @@ namespace XmlContentPipeline
 
         public override string GetRuntimeReader(TargetPlatform targetPlatform)
         {
-            return typeof(StageConfigTypeReader).AssemblyQualifiedName;
+            return "XmlContentShared.StageConfigTypeReader, XmlContentShared";
         }
     }
 }

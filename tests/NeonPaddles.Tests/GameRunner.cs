@@ -23,7 +23,7 @@ namespace NeonPaddles.Tests
 
         public const int A = 0, B = 1, X = 2, Y = 3, Back = 4, StartButton = 6, LeftShoulder = 9, RightShoulder = 10,
             DPadUp = 11, DPadDown = 12, DPadLeft = 13, DPadRight = 14;
-        public const int LeftY = 1, RightY = 3, LeftTrigger = 4, RightTrigger = 5;
+        public const int LeftX = 0, LeftY = 1, RightY = 3, LeftTrigger = 4, RightTrigger = 5;
 
         // MonoGame cannot start a second game in one process, so every test shares this one.
         static GameRunner shared;
@@ -102,6 +102,40 @@ namespace NeonPaddles.Tests
             Thread.Sleep(150);
             SDL_JoystickSetVirtualButton(pad, button, 0);
             Thread.Sleep(150);
+        }
+
+        /// <summary>
+        /// Pushes a stick or trigger axis all the way and lets it go.
+        /// </summary>
+        public void Push(IntPtr pad, int axis, short value)
+        {
+            Axis(pad, axis, value);
+            Axis(pad, axis, 0);
+        }
+
+        /// <summary>
+        /// Makes pad One the main player and opens the Main menu.
+        /// </summary>
+        public IntPtr ToMain()
+        {
+            IntPtr pad = Pad(PlayerIndex.One);
+            Press(pad, StartButton);
+            WaitUntil(() => Menu == "Main", "the Main menu");
+            return pad;
+        }
+
+        /// <summary>
+        /// Moves the open menu's selection to that option and picks it with A.
+        /// </summary>
+        public void Pick(IntPtr pad, int option)
+        {
+            MenuScreen menu = Screen<MenuScreen>();
+            var layout = Game.MenuScreens[Menu];
+            while (layout.OptionSelected != option)
+            {
+                Press(pad, DPadDown);
+            }
+            Press(pad, A);
         }
 
         public void Hold(IntPtr pad, int button, bool down)

@@ -1,4 +1,7 @@
+using System.IO;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.GamerServices;
+using Neon_Paddles;
 using Neon_Paddles.Screens;
 using Xunit;
 
@@ -10,10 +13,65 @@ namespace NeonPaddles.Tests
         public void PressingStartMakesThatPadTheMainPlayer()
         {
             GameRunner runner = GameRunner.Start();
-            var pad = runner.Pad(PlayerIndex.One);
-            runner.Press(pad, GameRunner.StartButton);
-            runner.WaitUntil(() => runner.Menu == "Main", "the Main menu");
+            runner.ToMain();
             Assert.Equal(PlayerIndex.One, MenuScreen.mainPlayerIndex);
+        }
+
+        [Fact]
+        public void BackLeavesAMenuForTheScreenItNames()
+        {
+            GameRunner runner = GameRunner.Start();
+            var pad = runner.ToMain();
+            runner.Pick(pad, 0);
+            runner.WaitUntil(() => runner.Menu == "Play", "the Play menu");
+            runner.Press(pad, GameRunner.B);
+            runner.WaitUntil(() => runner.Menu == "Main", "the Main menu again");
+        }
+
+        [Fact]
+        public void TheMusicVolumeIsSavedWhenOptionsIsLeftAndLoadedBack()
+        {
+            GameRunner runner = GameRunner.Start();
+            var pad = runner.ToMain();
+            runner.Pick(pad, 1);
+            runner.WaitUntil(() => runner.Menu == "Options", "the Options menu");
+            while (runner.Game.MenuScreens["Options"].OptionSelected != 1)
+            {
+                runner.Press(pad, GameRunner.DPadDown);
+            }
+            int volume = runner.Game.Config.MusicVolume;
+            runner.Push(pad, GameRunner.LeftX, -32768);
+            int lowered = volume == 0 ? 3 : volume - 1;
+            runner.WaitUntil(() => runner.Game.Config.MusicVolume == lowered, "the lower volume");
+
+            runner.Press(pad, GameRunner.B);
+            string file = Path.Combine(runner.Storage, "Neon Paddles", "options.sav");
+            runner.WaitUntil(() => File.Exists(file) && runner.Game.Operations.Count == 0, "options.sav");
+
+            runner.Game.Config.MusicVolume = volume;
+            runner.Game.Operations.Add(Game1.OperationType.LoadOptions);
+            runner.WaitUntil(() => runner.Game.Config.MusicVolume == lowered, "the saved volume");
+        }
+
+        [Fact]
+        public void VersusWithoutARightPlayerShowsItsRequisites()
+        {
+            GameRunner runner = GameRunner.Start();
+            var pad = runner.ToMain();
+            runner.Game.LeftPlayers.Clear();
+            runner.Game.RightPlayers.Clear();
+            runner.Pick(pad, 0);
+            runner.WaitUntil(() => runner.Menu == "Play", "the Play menu");
+            runner.Pick(pad, 1);
+            runner.WaitUntil(() => runner.Menu == "Config_Versus Mode", "the Versus configuration");
+            runner.Pick(pad, 18);
+            runner.WaitUntil(() => runner.Menu == "Controllers Config", "the controllers");
+            runner.Press(pad, GameRunner.A);
+            runner.WaitUntil(() => Guide.IsVisible, "the requisites message");
+            Assert.Equal("Versus mode needs a player on each side.", runner.Game.TextMessage);
+            runner.Press(pad, GameRunner.A);
+            runner.WaitUntil(() => !Guide.IsVisible, "the message to close");
+            Assert.Equal("Controllers Config", runner.Menu);
         }
     }
 }
