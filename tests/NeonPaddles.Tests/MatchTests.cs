@@ -1,0 +1,54 @@
+using System;
+using Microsoft.Xna.Framework;
+using Neon_Paddles;
+using Neon_Paddles.Screens;
+using Xunit;
+
+namespace NeonPaddles.Tests
+{
+    public class MatchTests
+    {
+        static string State(GameRunner runner)
+        {
+            return runner.Field(runner.Screen<GameScreen>(), "state").ToString();
+        }
+
+        static int[] Points(GameRunner runner)
+        {
+            return (int[])runner.Field(runner.Screen<GameScreen>(), "points");
+        }
+
+        [Fact]
+        public void AVersusMatchStartsWithAAndAMissScoresForTheOtherSide()
+        {
+            GameRunner runner = GameRunner.Start();
+            var left = runner.ToMain();
+            var right = runner.Pad(PlayerIndex.Two);
+            runner.Game.LeftPlayers.Clear();
+            runner.Game.RightPlayers.Clear();
+            runner.Pick(left, 0);
+            runner.WaitUntil(() => runner.Menu == "Play", "the Play menu");
+            runner.Pick(left, 1);
+            runner.WaitUntil(() => runner.Menu == "Config_Versus Mode", "the Versus configuration");
+            runner.Pick(left, 18);
+            runner.WaitUntil(() => runner.Menu == "Controllers Config", "the controllers");
+            runner.Push(left, GameRunner.LeftX, -32768);
+            runner.Push(right, GameRunner.LeftX, 32767);
+            runner.WaitUntil(() => runner.Game.LeftPlayers.Count == 1 && runner.Game.RightPlayers.Count == 1, "a player on each side");
+            runner.Press(left, GameRunner.A);
+            runner.WaitUntil(() => runner.Screen<GameScreen>() != null && State(runner) == "Start", "the match");
+
+            bool leftServes = (bool)runner.Field(runner.Screen<GameScreen>(), "bBeginLeft");
+            runner.Press(leftServes ? right : left, GameRunner.A);
+            Assert.Equal("Start", State(runner));
+            runner.Press(leftServes ? left : right, GameRunner.A);
+            runner.WaitUntil(() => State(runner) != "Start", "play to begin");
+
+            runner.Axis(left, GameRunner.LeftY, 32767);
+            runner.Axis(right, GameRunner.LeftY, -32768);
+            runner.WaitUntil(() => Points(runner)[0] + Points(runner)[1] > 0, "a point", 120);
+            runner.Axis(left, GameRunner.LeftY, 0);
+            runner.Axis(right, GameRunner.LeftY, 0);
+        }
+    }
+}
