@@ -138,6 +138,21 @@ namespace NeonPaddles.Tests
             Press(pad, A);
         }
 
+        /// <summary>
+        /// Presses A on the serving pad until the match is being played.
+        /// </summary>
+        public void Serve(IntPtr pad)
+        {
+            WaitUntil(() =>
+            {
+                if (Field(Screen<GameScreen>(), "state").ToString() == "Start")
+                {
+                    Press(pad, A);
+                }
+                return Field(Screen<GameScreen>(), "state").ToString() == "Playing";
+            }, "play to begin");
+        }
+
         public void Hold(IntPtr pad, int button, bool down)
         {
             SDL_JoystickSetVirtualButton(pad, button, (byte)(down ? 1 : 0));

@@ -41,8 +41,7 @@ namespace NeonPaddles.Tests
             bool leftServes = (bool)runner.Field(runner.Screen<GameScreen>(), "bBeginLeft");
             runner.Press(leftServes ? right : left, GameRunner.A);
             Assert.Equal("Start", State(runner));
-            runner.Press(leftServes ? left : right, GameRunner.A);
-            runner.WaitUntil(() => State(runner) != "Start", "play to begin");
+            runner.Serve(leftServes ? left : right);
 
             runner.Axis(left, GameRunner.LeftY, 32767);
             runner.Axis(right, GameRunner.LeftY, -32768);
