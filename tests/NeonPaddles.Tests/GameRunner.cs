@@ -129,7 +129,6 @@ namespace NeonPaddles.Tests
         /// </summary>
         public void Pick(IntPtr pad, int option)
         {
-            MenuScreen menu = Screen<MenuScreen>();
             var layout = Game.MenuScreens[Menu];
             while (layout.OptionSelected != option)
             {
@@ -139,24 +138,41 @@ namespace NeonPaddles.Tests
         }
 
         /// <summary>
+        /// From the Main menu, with no players chosen, opens the controllers screen of Versus mode.
+        /// </summary>
+        public void OpenVersusControllers(IntPtr pad)
+        {
+            Game.LeftPlayers.Clear();
+            Game.RightPlayers.Clear();
+            Pick(pad, 0);
+            WaitUntil(() => Menu == "Play", "the Play menu");
+            Pick(pad, 1);
+            WaitUntil(() => Menu == "Config_Versus Mode", "the Versus configuration");
+            Pick(pad, 18);
+            WaitUntil(() => Menu == "Controllers Config", "the controllers");
+        }
+
+        /// <summary>
+        /// The match screen's state, such as Start or Playing.
+        /// </summary>
+        public string MatchState
+        {
+            get { return Field(Screen<GameScreen>(), "state").ToString(); }
+        }
+
+        /// <summary>
         /// Presses A on the serving pad until the match is being played.
         /// </summary>
         public void Serve(IntPtr pad)
         {
             WaitUntil(() =>
             {
-                if (Field(Screen<GameScreen>(), "state").ToString() == "Start")
+                if (MatchState == "Start")
                 {
                     Press(pad, A);
                 }
-                return Field(Screen<GameScreen>(), "state").ToString() == "Playing";
+                return MatchState == "Playing";
             }, "play to begin");
-        }
-
-        public void Hold(IntPtr pad, int button, bool down)
-        {
-            SDL_JoystickSetVirtualButton(pad, button, (byte)(down ? 1 : 0));
-            Thread.Sleep(150);
         }
 
         public void Axis(IntPtr pad, int axis, short value)

@@ -8,11 +8,6 @@ namespace NeonPaddles.Tests
 {
     public class MatchTests
     {
-        static string State(GameRunner runner)
-        {
-            return runner.Field(runner.Screen<GameScreen>(), "state").ToString();
-        }
-
         static int[] Points(GameRunner runner)
         {
             return (int[])runner.Field(runner.Screen<GameScreen>(), "points");
@@ -24,23 +19,16 @@ namespace NeonPaddles.Tests
             GameRunner runner = GameRunner.Start();
             var left = runner.ToMain();
             var right = runner.Pad(PlayerIndex.Two);
-            runner.Game.LeftPlayers.Clear();
-            runner.Game.RightPlayers.Clear();
-            runner.Pick(left, 0);
-            runner.WaitUntil(() => runner.Menu == "Play", "the Play menu");
-            runner.Pick(left, 1);
-            runner.WaitUntil(() => runner.Menu == "Config_Versus Mode", "the Versus configuration");
-            runner.Pick(left, 18);
-            runner.WaitUntil(() => runner.Menu == "Controllers Config", "the controllers");
+            runner.OpenVersusControllers(left);
             runner.Push(left, GameRunner.LeftX, -32768);
             runner.Push(right, GameRunner.LeftX, 32767);
             runner.WaitUntil(() => runner.Game.LeftPlayers.Count == 1 && runner.Game.RightPlayers.Count == 1, "a player on each side");
             runner.Press(left, GameRunner.A);
-            runner.WaitUntil(() => runner.Screen<GameScreen>() != null && State(runner) == "Start", "the match");
+            runner.WaitUntil(() => runner.Screen<GameScreen>() != null && runner.MatchState == "Start", "the match");
 
             bool leftServes = (bool)runner.Field(runner.Screen<GameScreen>(), "bBeginLeft");
             runner.Press(leftServes ? right : left, GameRunner.A);
-            Assert.Equal("Start", State(runner));
+            Assert.Equal("Start", runner.MatchState);
             runner.Serve(leftServes ? left : right);
 
             runner.Axis(left, GameRunner.LeftY, 32767);

@@ -58,14 +58,7 @@ namespace NeonPaddles.Tests
         {
             GameRunner runner = GameRunner.Start();
             var pad = runner.ToMain();
-            runner.Game.LeftPlayers.Clear();
-            runner.Game.RightPlayers.Clear();
-            runner.Pick(pad, 0);
-            runner.WaitUntil(() => runner.Menu == "Play", "the Play menu");
-            runner.Pick(pad, 1);
-            runner.WaitUntil(() => runner.Menu == "Config_Versus Mode", "the Versus configuration");
-            runner.Pick(pad, 18);
-            runner.WaitUntil(() => runner.Menu == "Controllers Config", "the controllers");
+            runner.OpenVersusControllers(pad);
             runner.Press(pad, GameRunner.A);
             runner.WaitUntil(() => Guide.IsVisible, "the requisites message");
             Assert.Equal("Versus mode needs a player on each side.", runner.Game.TextMessage);

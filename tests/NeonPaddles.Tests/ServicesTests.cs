@@ -81,7 +81,7 @@ namespace NeonPaddles.Tests
                 runner.Pick(pad, 3);
                 runner.WaitUntil(() => runner.Menu == "Controllers Config", "the controllers");
                 runner.Press(pad, GameRunner.A);
-                runner.WaitUntil(() => runner.Screen<GameScreen>() != null && runner.Field(runner.Screen<GameScreen>(), "state").ToString() == "Start", "the match");
+                runner.WaitUntil(() => runner.Screen<GameScreen>() != null && runner.MatchState == "Start", "the match");
                 runner.Serve(pad);
                 runner.Press(pad, GameRunner.StartButton);
                 runner.Press(pad, GameRunner.B);
