@@ -31,6 +31,7 @@ namespace NeonPaddles.Tests
         Exception failure;
 
         public Game1 Game { get; private set; }
+        public bool Ended { get; private set; }
         public string Storage { get; private set; }
 
         GameRunner()
@@ -44,6 +45,7 @@ namespace NeonPaddles.Tests
                 {
                     Game = new Game1();
                     Game.Run();
+                    Ended = true;
                 }
                 catch (Exception e)
                 {
@@ -150,6 +152,29 @@ namespace NeonPaddles.Tests
             WaitUntil(() => Menu == "Config_Versus Mode", "the Versus configuration");
             Pick(pad, 18);
             WaitUntil(() => Menu == "Controllers Config", "the controllers");
+        }
+
+        /// <summary>
+        /// From the Main menu, with pad One as the only player, opens the Practice configuration.
+        /// </summary>
+        public void OpenPractice(IntPtr pad)
+        {
+            Game.LeftPlayers.Clear();
+            Game.RightPlayers.Clear();
+            Pick(pad, 0);
+            WaitUntil(() => Menu == "Play", "the Play menu");
+            Pick(pad, 2);
+            WaitUntil(() => Menu == "Config_Practice Mode", "the Practice configuration");
+        }
+
+        /// <summary>
+        /// From the controllers screen, starts the match and waits for its first serve.
+        /// </summary>
+        public void StartMatch(IntPtr pad)
+        {
+            WaitUntil(() => Menu == "Controllers Config", "the controllers");
+            Press(pad, A);
+            WaitUntil(() => Screen<GameScreen>() != null && MatchState == "Start", "the match");
         }
 
         /// <summary>

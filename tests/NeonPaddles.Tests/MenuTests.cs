@@ -66,5 +66,45 @@ namespace NeonPaddles.Tests
             runner.WaitUntil(() => !Guide.IsVisible, "the message to close");
             Assert.Equal("Controllers Config", runner.Menu);
         }
-    }
+    
+        [Fact]
+        public void TheScreenAreaStopsAtTheLeftEdgeAndIsSavedWithTheOptions()
+        {
+            GameRunner runner = GameRunner.Start();
+            var pad = runner.ToMain();
+            runner.Pick(pad, 1);
+            runner.WaitUntil(() => runner.Menu == "Options", "the Options menu");
+            runner.Pick(pad, 0);
+            runner.WaitUntil(() => runner.Menu == "Screen Size", "the Screen Size menu");
+            runner.Axis(pad, GameRunner.LeftX, -32768);
+            runner.WaitUntil(() => runner.Game.Config.ScreenArea.X == 0, "the left edge");
+            System.Threading.Thread.Sleep(300);
+            runner.Axis(pad, GameRunner.LeftX, 0);
+            Assert.Equal(0, runner.Game.Config.ScreenArea.X);
+
+            runner.Press(pad, GameRunner.B);
+            runner.WaitUntil(() => runner.Menu == "Options", "the Options menu again");
+            runner.Press(pad, GameRunner.B);
+            runner.WaitUntil(() => runner.Menu == "Main" && runner.Game.Operations.Count == 0, "the options saved");
+            runner.Game.Config.ResetScreenArea();
+            runner.Game.Operations.Add(Game1.OperationType.LoadOptions);
+            runner.WaitUntil(() => runner.Game.Config.ScreenArea.X == 0, "the saved area");
+            runner.Game.Config.ResetScreenArea();
+        }
+
+        [Fact]
+        public void HelpPagesTurnWithTheStickAndStopAtTheLast()
+        {
+            GameRunner runner = GameRunner.Start();
+            var pad = runner.ToMain();
+            runner.Pick(pad, 3);
+            runner.WaitUntil(() => runner.Menu == "Help_1", "the first help page");
+            runner.Push(pad, GameRunner.LeftX, 32767);
+            runner.WaitUntil(() => runner.Menu == "Help_2", "the second help page");
+            runner.Push(pad, GameRunner.LeftX, 32767);
+            Assert.Equal("Help_2", runner.Menu);
+            runner.Push(pad, GameRunner.LeftX, -32768);
+            runner.WaitUntil(() => runner.Menu == "Help_1", "the first help page again");
+        }
+}
 }

@@ -84,7 +84,9 @@ namespace NeonPaddles.Tests
                 runner.WaitUntil(() => runner.Screen<GameScreen>() != null && runner.MatchState == "Start", "the match");
                 runner.Serve(pad);
                 runner.Press(pad, GameRunner.StartButton);
+                runner.WaitUntil(() => runner.MatchState == "Pause", "the pause");
                 runner.Press(pad, GameRunner.B);
+                runner.WaitUntil(() => (int)runner.Field(runner.Screen<GameScreen>(), "pauseCounter") == 2, "the quit options");
                 runner.Press(pad, GameRunner.A);
                 string file = Path.Combine(runner.Storage, "Neon Paddles", "playerdata.sav");
                 runner.WaitUntil(() => File.Exists(file) && runner.Menu != null, "playerdata.sav and the menu");
@@ -94,5 +96,83 @@ namespace NeonPaddles.Tests
                 SetPaid(false);
             }
         }
-    }
+    
+        [Fact]
+        public void APaidScoreGameOverSavesTheHighScoreAndPlayerDataAndXRestartsFromTheFirstStage()
+        {
+            GameRunner runner = GameRunner.Start();
+            SetPaid(true);
+            try
+            {
+                var pad = runner.ToMain();
+                OpenScoreConfig(runner, pad);
+                runner.Pick(pad, 3);
+                runner.StartMatch(pad);
+                var screen = runner.Screen<GameScreen>();
+                int first = runner.Game.MatchConfig.Level;
+                string playerData = Path.Combine(runner.Storage, "Neon Paddles", "playerdata.sav");
+                string options = Path.Combine(runner.Storage, "Neon Paddles", "options.sav");
+                File.Delete(playerData);
+                File.Delete(options);
+                ((int[])runner.Field(screen, "points"))[0] = 0;
+                screen.GetType().GetField("uiScore", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(screen, 160000u);
+
+                runner.Serve(pad);
+                runner.Axis(pad, GameRunner.LeftY, -32768);
+                runner.WaitUntil(() => (bool)runner.Field(screen, "bGameOver"), "the game over", 120);
+                runner.Axis(pad, GameRunner.LeftY, 0);
+                runner.WaitUntil(() => File.Exists(playerData) && File.Exists(options), "playerdata.sav and options.sav");
+                Assert.True(runner.Game.PlayerData.HighScore >= 160000);
+                Assert.True(runner.Game.HighScores.Contains(Environment.UserName, runner.Game.PlayerData.HighScore));
+
+                runner.WaitUntil(() => ((System.Collections.ICollection)runner.Field(screen, "postersPassive")).Count == 0, "the game-over posters");
+                runner.Game.MatchConfig.Level = first + 1;
+                runner.Press(pad, GameRunner.X);
+                runner.WaitUntil(() => runner.MatchState == "Start", "a new game");
+                Assert.Equal(first, runner.Game.MatchConfig.Level);
+                Assert.Equal(15, ((int[])runner.Field(screen, "points"))[0]);
+            }
+            finally
+            {
+                SetPaid(false);
+            }
+        }
+
+        [Fact]
+        public void TheBestScoreIsInsertedOnceAndThenNamedAsAlreadyThere()
+        {
+            GameRunner runner = GameRunner.Start();
+            SetPaid(true);
+            try
+            {
+                var pad = runner.ToMain();
+                OpenScoreConfig(runner, pad);
+                runner.Press(pad, GameRunner.B);
+                runner.Press(pad, GameRunner.B);
+                runner.WaitUntil(() => runner.Menu == "Main", "the Main menu");
+                runner.Game.PlayerData.HighScore = 170000;
+                string options = Path.Combine(runner.Storage, "Neon Paddles", "options.sav");
+                File.Delete(options);
+                runner.Pick(pad, 2);
+                runner.WaitUntil(() => runner.Menu == "High Scores", "the high scores");
+                for (int insert = 0; insert < 2; insert++)
+                {
+                    runner.Press(pad, GameRunner.X);
+                    runner.WaitUntil(() => Guide.IsVisible, "the insert box");
+                    runner.Press(pad, GameRunner.DPadRight);
+                    runner.Press(pad, GameRunner.A);
+                    runner.WaitUntil(() => runner.Game.Operations.Count == 0, "the insert");
+                }
+                Assert.True(runner.Game.HighScores.Contains(Environment.UserName, 170000));
+                Assert.True(File.Exists(options));
+                runner.WaitUntil(() => Guide.IsVisible, "the message");
+                Assert.Equal("This name and score are already in the high scores table.", runner.Game.TextMessage);
+                runner.Press(pad, GameRunner.A);
+            }
+            finally
+            {
+                SetPaid(false);
+            }
+        }
+}
 }
