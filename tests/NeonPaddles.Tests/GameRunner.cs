@@ -9,6 +9,7 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using Microsoft.Xna.Framework;
 using Neon_Paddles;
+using Neon_Paddles.Gameplay;
 using Neon_Paddles.Screens;
 using Xunit;
 
@@ -96,6 +97,12 @@ namespace NeonPaddles.Tests
             IntPtr pad = SDL_JoystickOpen(index);
             Thread.Sleep(300);
             return pad;
+        }
+
+        public void Hold(IntPtr pad, int button, bool down)
+        {
+            SDL_JoystickSetVirtualButton(pad, button, (byte)(down ? 1 : 0));
+            Thread.Sleep(150);
         }
 
         public void Press(IntPtr pad, int button)
@@ -198,6 +205,21 @@ namespace NeonPaddles.Tests
                 }
                 return MatchState == "Playing";
             }, "play to begin");
+        }
+
+        /// <summary>
+        /// Steers that paddle after the ball (or away from it) with the pad's left stick until the condition holds.
+        /// </summary>
+        public void Follow(IntPtr pad, Paddle paddle, Func<bool> condition, string what, bool away = false)
+        {
+            WaitUntil(() =>
+            {
+                Ball ball = (Ball)Field(Screen<GameScreen>(), "ball");
+                float gap = paddle.Collisions[0].Area.Center.Y - (ball.Position.Y + ball.Size.Y / 2);
+                SDL_JoystickSetVirtualAxis(pad, LeftY, (short)Math.Clamp((away ? gap : -gap) * 200, -32768, 32767));
+                return condition();
+            }, what, 120);
+            Axis(pad, LeftY, 0);
         }
 
         public void Axis(IntPtr pad, int axis, short value)

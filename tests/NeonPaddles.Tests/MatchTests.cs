@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using System.Threading;
 using Neon_Paddles;
 using Neon_Paddles.Backgrounds;
+using Neon_Paddles.Gameplay;
 using Neon_Paddles.Screens;
 using Xunit;
 
@@ -95,6 +97,24 @@ namespace NeonPaddles.Tests
             runner.Press(pad, GameRunner.StartButton);
             Assert.Equal("Pause", runner.MatchState);
             runner.WaitUntil(() => runner.MatchState == "Playing", "play to resume");
+        }
+    
+        [Fact]
+        public void WithFullEnergyLBFiresASpecialShotOnTheNextHit()
+        {
+            GameRunner runner = GameRunner.Start();
+            var pad = runner.ToMain();
+            runner.OpenPractice(pad);
+            runner.Pick(pad, 18);
+            runner.WaitUntil(() => runner.Menu == "Controllers Config", "the controllers");
+            runner.Push(pad, GameRunner.LeftX, -32768);
+            runner.StartMatch(pad);
+            runner.Serve(pad);
+            var paddle = ((List<Paddle>)runner.Field(runner.Screen<GameScreen>(), "paddles"))[0];
+            paddle.Energy.Value = GameScreen.EnergyFull;
+            runner.Hold(pad, GameRunner.LeftShoulder, true);
+            runner.Follow(pad, paddle, () => paddle.Energy.Value < GameScreen.EnergyFull, "the special shot");
+            runner.Hold(pad, GameRunner.LeftShoulder, false);
         }
     }
 }

@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
+using Neon_Paddles.Gameplay;
 using Neon_Paddles.Screens;
 using Xunit;
 
@@ -118,17 +120,22 @@ namespace NeonPaddles.Tests
                 screen.GetType().GetField("uiScore", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(screen, 160000u);
 
                 runner.Serve(pad);
-                runner.Axis(pad, GameRunner.LeftY, -32768);
-                runner.WaitUntil(() => (bool)runner.Field(screen, "bGameOver"), "the game over", 120);
-                runner.Axis(pad, GameRunner.LeftY, 0);
+                var paddle = ((List<Paddle>)runner.Field(screen, "paddles"))[0];
+                runner.Follow(pad, paddle, () => (bool)runner.Field(screen, "bGameOver"), "the game over", true);
                 runner.WaitUntil(() => File.Exists(playerData) && File.Exists(options), "playerdata.sav and options.sav");
                 Assert.True(runner.Game.PlayerData.HighScore >= 160000);
                 Assert.True(runner.Game.HighScores.Contains(Environment.UserName, runner.Game.PlayerData.HighScore));
 
                 runner.WaitUntil(() => ((System.Collections.ICollection)runner.Field(screen, "postersPassive")).Count == 0, "the game-over posters");
                 runner.Game.MatchConfig.Level = first + 1;
-                runner.Press(pad, GameRunner.X);
-                runner.WaitUntil(() => runner.MatchState == "Start", "a new game");
+                runner.WaitUntil(() =>
+                {
+                    if ((bool)runner.Field(screen, "bGameOver"))
+                    {
+                        runner.Press(pad, GameRunner.X);
+                    }
+                    return runner.MatchState == "Start";
+                }, "a new game");
                 Assert.Equal(first, runner.Game.MatchConfig.Level);
                 Assert.Equal(15, ((int[])runner.Field(screen, "points"))[0]);
             }
@@ -174,5 +181,32 @@ namespace NeonPaddles.Tests
                 SetPaid(false);
             }
         }
-}
+
+        [Fact]
+        public void TheLastHitOfAStageScoresAndMovesToTheNextStage()
+        {
+            GameRunner runner = GameRunner.Start();
+            SetPaid(true);
+            try
+            {
+                var pad = runner.ToMain();
+                OpenScoreConfig(runner, pad);
+                runner.Pick(pad, 3);
+                runner.StartMatch(pad);
+                var screen = runner.Screen<GameScreen>();
+                int first = runner.Game.MatchConfig.Level;
+                BallSpeeds speed = runner.Game.StagesConfig[first].BallSpeed;
+                int hitsToGo = 30 - (speed == BallSpeeds.Medium ? 5 : speed == BallSpeeds.Slow ? 10 : 0);
+                screen.GetType().GetField("hits", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(screen, hitsToGo - 1);
+                runner.Serve(pad);
+                var paddle = ((List<Paddle>)runner.Field(screen, "paddles"))[0];
+                runner.Follow(pad, paddle, () => runner.Game.MatchConfig.Level == first + 1, "the next stage");
+                Assert.True((uint)runner.Field(screen, "uiScore") > 0);
+            }
+            finally
+            {
+                SetPaid(false);
+            }
+        }
+    }
 }
