@@ -57,7 +57,7 @@ namespace NeonPaddles.Tests
         }
 
         [Fact]
-        public void TheTrialStagePickerStartsScoreModeAtStage43()
+        public void TheTrialStagePickerStartsScoreModeAtStage43AndItsGameOverLeavesTheHighScores()
         {
             GameRunner runner = GameRunner.Start();
             var pad = runner.ToMain();
@@ -69,6 +69,15 @@ namespace NeonPaddles.Tests
             runner.Press(pad, GameRunner.A);
             runner.WaitUntil(() => runner.Menu == "Controllers Config", "the controllers");
             Assert.Equal(42, runner.Game.MenuScreens["Config_Score Mode"].Options[0].OptionSelected);
+
+            runner.StartMatch(pad);
+            var screen = runner.Screen<GameScreen>();
+            ((int[])runner.Field(screen, "points"))[0] = 0;
+            screen.GetType().GetField("uiScore", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(screen, 165000u);
+            runner.Serve(pad);
+            var paddle = ((List<Paddle>)runner.Field(screen, "paddles"))[0];
+            runner.Follow(pad, paddle, () => (bool)runner.Field(screen, "bGameOver"), "the game over", true);
+            Assert.False(runner.Game.HighScores.Contains(Environment.UserName, 165000));
         }
 
         [Fact]
