@@ -21,6 +21,8 @@ namespace NeonPaddles.Tests
         [DllImport("libSDL2-2.0.so.0")] static extern IntPtr SDL_JoystickOpen(int deviceIndex);
         [DllImport("libSDL2-2.0.so.0")] static extern int SDL_JoystickSetVirtualButton(IntPtr joystick, int button, byte value);
         [DllImport("libSDL2-2.0.so.0")] static extern int SDL_JoystickSetVirtualAxis(IntPtr joystick, int axis, short value);
+        [DllImport("libSDL2-2.0.so.0")] static extern byte SDL_JoystickGetButton(IntPtr joystick, int button);
+        [DllImport("libSDL2-2.0.so.0")] static extern short SDL_JoystickGetAxis(IntPtr joystick, int axis);
 
         public const int A = 0, B = 1, X = 2, Y = 3, Back = 4, StartButton = 6, LeftShoulder = 9, RightShoulder = 10,
             DPadUp = 11, DPadDown = 12, DPadLeft = 13, DPadRight = 14;
@@ -102,15 +104,27 @@ namespace NeonPaddles.Tests
         public void Hold(IntPtr pad, int button, bool down)
         {
             SDL_JoystickSetVirtualButton(pad, button, (byte)(down ? 1 : 0));
-            Thread.Sleep(150);
+            Read(() => SDL_JoystickGetButton(pad, button) == (down ? 1 : 0));
         }
 
         public void Press(IntPtr pad, int button)
         {
-            SDL_JoystickSetVirtualButton(pad, button, 1);
+            Hold(pad, button, true);
+            Hold(pad, button, false);
+        }
+
+        /// <summary>
+        /// Waits until the game's event loop has read the pad's new state, so a slow frame cannot
+        /// miss a press: the pad only changes for the game when its loop pumps SDL's events.
+        /// </summary>
+        void Read(Func<bool> read)
+        {
             Thread.Sleep(150);
-            SDL_JoystickSetVirtualButton(pad, button, 0);
-            Thread.Sleep(150);
+            DateTime end = DateTime.Now.AddSeconds(5);
+            while (!read() && !Ended && DateTime.Now < end)
+            {
+                Thread.Sleep(10);
+            }
         }
 
         /// <summary>
@@ -225,7 +239,7 @@ namespace NeonPaddles.Tests
         public void Axis(IntPtr pad, int axis, short value)
         {
             SDL_JoystickSetVirtualAxis(pad, axis, value);
-            Thread.Sleep(150);
+            Read(() => SDL_JoystickGetAxis(pad, axis) == value);
         }
 
         public void WaitUntil(Func<bool> condition, string what, int seconds = 60)

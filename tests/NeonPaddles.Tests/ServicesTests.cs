@@ -42,6 +42,18 @@ namespace NeonPaddles.Tests
             runner.WaitUntil(() => runner.Menu == "Config_Score Mode", "the Score configuration");
         }
 
+        /// <summary>
+        /// Leaves the Score match on its last life with the given score, serves and steers pad One's paddle away from the ball until the game is over.
+        /// </summary>
+        static void LoseTheLastLife(GameRunner runner, IntPtr pad, GameScreen screen, uint score)
+        {
+            ((int[])runner.Field(screen, "points"))[0] = 0;
+            screen.GetType().GetField("uiScore", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(screen, score);
+            runner.Serve(pad);
+            var paddle = ((List<Paddle>)runner.Field(screen, "paddles"))[0];
+            runner.Follow(pad, paddle, () => (bool)runner.Field(screen, "bGameOver"), "the game over", true);
+        }
+
         [Fact]
         public void TheUnlockBoxOpensAMarketplaceThatNeverUnlocks()
         {
@@ -72,11 +84,7 @@ namespace NeonPaddles.Tests
 
             runner.StartMatch(pad);
             var screen = runner.Screen<GameScreen>();
-            ((int[])runner.Field(screen, "points"))[0] = 0;
-            screen.GetType().GetField("uiScore", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(screen, 165000u);
-            runner.Serve(pad);
-            var paddle = ((List<Paddle>)runner.Field(screen, "paddles"))[0];
-            runner.Follow(pad, paddle, () => (bool)runner.Field(screen, "bGameOver"), "the game over", true);
+            LoseTheLastLife(runner, pad, screen, 165000u);
             Assert.False(runner.Game.HighScores.Contains(Environment.UserName, 165000));
         }
 
@@ -125,12 +133,7 @@ namespace NeonPaddles.Tests
                 string options = Path.Combine(runner.Storage, "Neon Paddles", "options.sav");
                 File.Delete(playerData);
                 File.Delete(options);
-                ((int[])runner.Field(screen, "points"))[0] = 0;
-                screen.GetType().GetField("uiScore", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(screen, 160000u);
-
-                runner.Serve(pad);
-                var paddle = ((List<Paddle>)runner.Field(screen, "paddles"))[0];
-                runner.Follow(pad, paddle, () => (bool)runner.Field(screen, "bGameOver"), "the game over", true);
+                LoseTheLastLife(runner, pad, screen, 160000u);
                 runner.WaitUntil(() => File.Exists(playerData) && File.Exists(options), "playerdata.sav and options.sav");
                 Assert.True(runner.Game.PlayerData.HighScore >= 160000);
                 Assert.True(runner.Game.HighScores.Contains(Environment.UserName, runner.Game.PlayerData.HighScore));
