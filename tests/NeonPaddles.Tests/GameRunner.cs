@@ -120,11 +120,7 @@ namespace NeonPaddles.Tests
         void Read(Func<bool> read)
         {
             Thread.Sleep(150);
-            DateTime end = DateTime.Now.AddSeconds(5);
-            while (!read() && !Ended && DateTime.Now < end)
-            {
-                Thread.Sleep(10);
-            }
+            WaitUntil(() => read() || Ended, "the game to read the pad", 5);
         }
 
         /// <summary>
