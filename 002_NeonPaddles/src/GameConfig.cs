@@ -149,7 +149,7 @@ namespace Neon_Paddles
 		{
 			try
 			{
-				StorageContainer container = StorageOptions.OpenContainer("Neon Paddles");
+				using StorageContainer container = StorageOptions.OpenContainer("Neon Paddles");
 
 				string filename = Path.Combine(container.Path, "options.sav");
 
@@ -173,8 +173,6 @@ namespace Neon_Paddles
                     writer.Close();
                     stream.Close();
                 }
-
-				container.Dispose();
 			}
 			catch (Exception)
 			{
@@ -188,7 +186,7 @@ namespace Neon_Paddles
 		{
 			try
 			{
-				StorageContainer container = StorageOptions.OpenContainer("Neon Paddles");
+				using StorageContainer container = StorageOptions.OpenContainer("Neon Paddles");
 
 				string filename = Path.Combine(container.Path, "options.sav");
 
@@ -219,8 +217,6 @@ namespace Neon_Paddles
                     reader.Close();
                     stream.Close();
                 }
-
-				container.Dispose();
 			}
 			catch (Exception)
 			{

@@ -40,10 +40,11 @@ namespace Neon_Paddles
 
             int IComparable.CompareTo(object o)
             {
-                // The comparison is negated, so the list sorts highest first. The extra -1 means
-                // no two entries ever compare as equal, so a new score lands ahead of existing
-                // scores of the same value.
-                return -Score.CompareTo(((HighScore)o).Score) - 1;
+                // The comparison is negated, so the list sorts highest first. Equal scores of two
+                // entries compare as less, so a new score lands ahead of existing scores of the
+                // same value.
+                int result = -Score.CompareTo(((HighScore)o).Score);
+                return (result != 0 || o == this) ? result : -1;
             }
         }
 

@@ -109,11 +109,11 @@ namespace Neon_Paddles
         {
             try
             {
-                StorageContainer container = storagePlayer.OpenContainer("Neon Paddles");
+                using StorageContainer container = storagePlayer.OpenContainer("Neon Paddles");
                 string fileName = System.IO.Path.Combine(container.Path, "playerdata.sav");
                 // OpenOrCreate does not truncate, but the record is always the same 16 bytes, so a
                 // rewrite covers the old content.
-                System.IO.FileStream file = System.IO.File.Open(fileName, System.IO.FileMode.OpenOrCreate);
+                using System.IO.FileStream file = System.IO.File.Open(fileName, System.IO.FileMode.OpenOrCreate);
                 System.IO.BinaryWriter writer = new System.IO.BinaryWriter(file);
 
                 writer.Write(version);
@@ -123,7 +123,6 @@ namespace Neon_Paddles
 
                 writer.Close();
                 file.Close();
-                container.Dispose();
 
             }
             catch (Exception)
@@ -140,12 +139,12 @@ namespace Neon_Paddles
         {
             try
             {
-                StorageContainer container = storagePlayer.OpenContainer("Neon Paddles");
+                using StorageContainer container = storagePlayer.OpenContainer("Neon Paddles");
                 string fileName = System.IO.Path.Combine(container.Path, "playerdata.sav");
 
                 if (System.IO.File.Exists(fileName))
                 {
-                    System.IO.FileStream file = System.IO.File.Open(fileName, System.IO.FileMode.Open);
+                    using System.IO.FileStream file = System.IO.File.Open(fileName, System.IO.FileMode.Open);
                     System.IO.BinaryReader reader = new System.IO.BinaryReader(file);
 
                     // The version value is read and discarded.
@@ -156,7 +155,6 @@ namespace Neon_Paddles
 
                     reader.Close();
                     file.Close();
-                    container.Dispose();
                 }
                 else
                 {

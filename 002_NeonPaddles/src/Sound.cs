@@ -208,11 +208,12 @@ namespace Neon_Paddles
                             audioEngine.Update();
                             Thread.Sleep(1);
                         }
+                        music.Dispose();
                         music = null;
                     }
                     break;
                 case PlayMusicMode.StopIfDifferent:
-                    if (music != null && music.Name != musicName)
+                    if (music != null && (music.Name != musicName || !music.IsPlaying))
                     {
                         music.Stop(AudioStopOptions.Immediate);
                         //blocking until fully stopped;
@@ -221,6 +222,7 @@ namespace Neon_Paddles
                             audioEngine.Update();
                             Thread.Sleep(1);
                         }
+                        music.Dispose();
                         music = null;
                     }
                     break;
@@ -267,6 +269,7 @@ namespace Neon_Paddles
                     audioEngine.Update();
                     Thread.Sleep(1);
                 }
+                music.Dispose();
                 music = null;
             }
         }

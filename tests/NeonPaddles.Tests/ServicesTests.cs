@@ -195,6 +195,16 @@ namespace NeonPaddles.Tests
         }
 
         [Fact]
+        public void AHigherScoreGoesAboveTheLowerOneOfAShortTable()
+        {
+            var table = new Neon_Paddles.HighScores();
+            table.Clear();
+            table.Add("Lower", 15000);
+            Assert.Equal(0, table.Add("Higher", 30000));
+            Assert.Equal("Lower", table[1].Name);
+        }
+
+        [Fact]
         public void TheLastHitOfAStageScoresAndMovesToTheNextStage()
         {
             GameRunner runner = GameRunner.Start();

@@ -81,11 +81,11 @@ namespace Neon_Paddles.Gameplay
 
         /// <summary>
         /// Number of sub-steps for this frame; speed 6 with factor 2 gives 3. Negative speed gives
-        /// a negative count.
+        /// as many as positive speed.
         /// </summary>
         public int GetIterations(float factor)
         {
-            return (int)(Speed / factor);
+            return Math.Abs((int)(Speed / factor));
         }
 
         // Iterations should not be negative

@@ -70,7 +70,7 @@ namespace Neon_Paddles.Gameplay
             {
                 InputState = 16u << Game1.RandomNumber.Next(4);
             }
-            return (int)(Speed / factor);
+            return Math.Abs((int)(Speed / factor));
         }
 
         // Iterations should not be negative

@@ -1134,7 +1134,7 @@ namespace Neon_Paddles.Screens
             {
                 if (vector.Y > 0)
                 {
-                    return (float)(2 * Math.PI);
+                    return (float)(Math.PI / 2);
                 }
                 else if (vector.Y == 0)
                 {
