@@ -45,10 +45,10 @@ namespace Neon_Paddles
             // Per-frame steps; numFramesAppear must be above zero, e.g. scale 0 to 1 over 20
             // frames adds 0.05 a frame.
             scaleIncrement = (scaleTo - scaleFrom) / numFramesAppear;
-            alphaIncrement = (float)(alphaTo - alphaFrom) / (float)numFramesAppear;
+            alphaIncrement = (float)(alphaTo - alphaFrom) / numFramesAppear;
         }
 
-        public bool IsFInished
+        public bool IsFinished
         {
             get { return bFinish; }
         }

@@ -48,8 +48,7 @@ namespace Neon_Paddles.Screens
         const int ScoreFor1Up = 10000;
         /// <summary>
         /// Base number of rebounds needed to advance a score-mode level. Slower stages add to it in
-        /// Update. SetStageConfig also uses this value (20) as the thickness of the obstacle
-        /// collision strips.
+        /// Update.
         /// </summary>
         const int HitsForNextLevel = 20;
         /// <summary>
@@ -453,7 +452,7 @@ namespace Neon_Paddles.Screens
                 {
                     if (ball.Position.X < (int)BallLimits.Left)
                     {
-                        game.Sound.PlaySound("Point", -100);
+                        game.Sound.PlaySound("Point", -Sound.PanScale);
                         points[1]++;
 
                         ball.Position = new Vector2((int)BallStartPosition.Right, Game1.RandomNumber.Next(BallRandomY1, BallRandomY2));
@@ -467,7 +466,7 @@ namespace Neon_Paddles.Screens
                     }
                     else if (ball.Position.X > (int)BallLimits.Right)
                     {
-                        game.Sound.PlaySound("Point", 100);
+                        game.Sound.PlaySound("Point", Sound.PanScale);
                         points[0]++;
 
                         ball.Position = new Vector2((int)BallStartPosition.Left, Game1.RandomNumber.Next(BallRandomY1, BallRandomY2));
@@ -482,7 +481,7 @@ namespace Neon_Paddles.Screens
                 }
                 else if (ball.Position.X < (int)BallLimits.Left)
                 {
-                    game.Sound.PlaySound("Point", -100);
+                    game.Sound.PlaySound("Point", -Sound.PanScale);
                     points[0]--;
 
                     ball.Position = new Vector2((int)BallStartPosition.Left, Game1.RandomNumber.Next(BallRandomY1, BallRandomY2));
@@ -516,9 +515,9 @@ namespace Neon_Paddles.Screens
                     // on the right quarter otherwise.
                     if (points[0] == pointsWin || points[1] == pointsWin)
                     {
-                        postersPassive.Add(new FaddingPoster(new Vector2(points[0] > points[1] ? (int)game.RenderBuffer.Width / 4 : (int)game.RenderBuffer.Width - (int)game.RenderBuffer.Width / 4, (int)game.RenderBuffer.Height / 2),
+                        postersPassive.Add(new FaddingPoster(new Vector2(points[0] > points[1] ? game.RenderBuffer.Width / 4 : game.RenderBuffer.Width - game.RenderBuffer.Width / 4, game.RenderBuffer.Height / 2),
                             2.0f, 1.0f, 0, AuraAlphaHit, 0, 30, 240, winsTex, game.Sound.GetCue("splash")));
-                        postersPassive.Add(new FaddingPoster(new Vector2(points[1] > points[0] ? (int)game.RenderBuffer.Width / 4 : (int)game.RenderBuffer.Width - (int)game.RenderBuffer.Width / 4, (int)game.RenderBuffer.Height / 2),
+                        postersPassive.Add(new FaddingPoster(new Vector2(points[1] > points[0] ? game.RenderBuffer.Width / 4 : game.RenderBuffer.Width - game.RenderBuffer.Width / 4, game.RenderBuffer.Height / 2),
                             2.0f, 1.0f, 0, AuraAlphaHit, 0, 30, 240, loseTex, null));
 
                         state = State.ShowingPosters;
@@ -528,7 +527,7 @@ namespace Neon_Paddles.Screens
                 else if (game.MatchConfig.Mode == Game1.MatchConfiguration.GameMode.Score && points[0] < 0)
                 {
                     points[0] = 0;
-                    postersPassive.Add(new FaddingPoster(new Vector2((int)game.RenderBuffer.Width / 2, (int)game.RenderBuffer.Height / 2),
+                    postersPassive.Add(new FaddingPoster(new Vector2(game.RenderBuffer.Width / 2, game.RenderBuffer.Height / 2),
                         3.0f, 1.0f, 0, AuraAlphaHit, 0, 60, 240, gameoverTex, game.Sound.GetCue("GameOver")));
 
                     state = State.ShowingPosters;
@@ -542,11 +541,11 @@ namespace Neon_Paddles.Screens
 
                         if (position >= 0 && position < game.HighScores.Count)
                         {
-                            postersPassive.Add(new FaddingPoster(new Vector2((int)game.RenderBuffer.Width / 2, (int)game.RenderBuffer.Height / 2 - congratulationsTex.Height - 20),
+                            postersPassive.Add(new FaddingPoster(new Vector2(game.RenderBuffer.Width / 2, game.RenderBuffer.Height / 2 - congratulationsTex.Height - 20),
                                 3.0f, 1.0f, 0, AuraAlphaHit, 300, 30, 300, congratulationsTex, game.Sound.GetCue("splash")));
-                            postersPassive.Add(new FaddingPoster(new Vector2((int)game.RenderBuffer.Width / 2, (int)game.RenderBuffer.Height / 2),
+                            postersPassive.Add(new FaddingPoster(new Vector2(game.RenderBuffer.Width / 2, game.RenderBuffer.Height / 2),
                                 3.0f, 1.0f, 0, AuraAlphaHit, 330, 30, 270, you_entered_inTex, game.Sound.GetCue("splash")));
-                            postersPassive.Add(new FaddingPoster(new Vector2((int)game.RenderBuffer.Width / 2, (int)game.RenderBuffer.Height / 2 + high_scores_tableTex.Height + 20),
+                            postersPassive.Add(new FaddingPoster(new Vector2(game.RenderBuffer.Width / 2, game.RenderBuffer.Height / 2 + high_scores_tableTex.Height + 20),
                                 3.0f, 1.0f, 0, AuraAlphaHit, 360, 30, 240, high_scores_tableTex, game.Sound.GetCue("splash")));
                         }
 
@@ -580,7 +579,7 @@ namespace Neon_Paddles.Screens
                                 // 4 special sounds when the ball has a special move. The sound is
                                 // panned by the rebound X across a width of 1920.
                                 game.Sound.PlaySound((ball.SpecialMove == 0 ? "rebound" : "special") + (ball.SpecialMove == 0 ? Game1.RandomNumber.Next(8) : Game1.RandomNumber.Next(4)),
-                                    Sound.ComputePan((int)message.Data, 1920));
+                                    Sound.ComputePan((int)message.Data, Game1.ScreenSizeWidth));
                             }
                             bRebound = true;
                             break;
@@ -951,17 +950,17 @@ namespace Neon_Paddles.Screens
 
             if (game.MatchConfig.Mode == Game1.MatchConfiguration.GameMode.Score)
             {
-                game.SpriteBatch.Draw(scoreTex, new Vector2((int)game.RenderBuffer.Width / 2 - scoreTex.Width - 80, 700), Color.White);
+                game.SpriteBatch.Draw(scoreTex, new Vector2(game.RenderBuffer.Width / 2 - scoreTex.Width - 80, 700), Color.White);
 
-                game.SpriteBatch.DrawString(numbersScore, uiScore.ToString(), new Vector2((int)game.RenderBuffer.Width / 2 - numbersScore.MeasureString(uiScore.ToString()).X - 80, 800), Color.White);
+                game.SpriteBatch.DrawString(numbersScore, uiScore.ToString(), new Vector2(game.RenderBuffer.Width / 2 - numbersScore.MeasureString(uiScore.ToString()).X - 80, 800), Color.White);
             }
 
 
             // Width is the energy percent times 2, so a full bar is 200 px. For example, a Value
             // of 300 gives 50% and a 100 px bar. Casting the percent to int before doubling makes
             // the width move in 2 px steps.
-            game.SpriteBatch.Draw(energyBarTex, new Rectangle(635, 400, ((int)((float)energy[0].Value / (float)EnergyFull * 100)) * 2, 40), Color.Blue);
-            game.SpriteBatch.Draw(energyBarTex, new Rectangle(1085, 400, ((int)((float)energy[1].Value / (float)EnergyFull * 100)) * 2, 40), Color.Red);
+            game.SpriteBatch.Draw(energyBarTex, new Rectangle(635, 400, (int)((float)energy[0].Value / EnergyFull * 100) * 2, 40), Color.Blue);
+            game.SpriteBatch.Draw(energyBarTex, new Rectangle(1085, 400, (int)((float)energy[1].Value / EnergyFull * 100) * 2, 40), Color.Red);
 
             foreach (var sideband in sidebands)
             {
@@ -1038,33 +1037,33 @@ namespace Neon_Paddles.Screens
 
                 if (bGameOver == true && postersPassive.Count == 0)
                 {
-                    game.SpriteBatch.Draw(gameoveroptionsTex, new Vector2((int)game.RenderBuffer.Width / 2 - (int)(gameoveroptionsTex.Width / 2), (int)game.RenderBuffer.Height / 2 - (int)(gameoveroptionsTex.Height / 2)), Color.White);
+                    game.SpriteBatch.Draw(gameoveroptionsTex, new Vector2(game.RenderBuffer.Width / 2 - gameoveroptionsTex.Width / 2, game.RenderBuffer.Height / 2 - gameoveroptionsTex.Height / 2), Color.White);
                 }
 
                 if (state == State.Start)
                 {
                     // The serve layout sits just left of centre for a left serve and starts at X
                     // 960 for a right serve.
-                    game.SpriteBatch.Draw(game.Layouts[0], new Vector2(bBeginLeft == true ? (int)game.RenderBuffer.Width / 2 - game.Layouts[0].Width : 960, (int)game.RenderBuffer.Height / 2 - (int)(game.Layouts[0].Height / 2)), Color.White);
+                    game.SpriteBatch.Draw(game.Layouts[(int)Game1.LayoutsIndex.PressAToBegin], new Vector2(bBeginLeft == true ? game.RenderBuffer.Width / 2 - game.Layouts[(int)Game1.LayoutsIndex.PressAToBegin].Width : 960, game.RenderBuffer.Height / 2 - game.Layouts[(int)Game1.LayoutsIndex.PressAToBegin].Height / 2), Color.White);
                 }
 
                 if (state == State.Pause)
                 {
                     if (pauseCounter == 1)
                     {
-                        game.SpriteBatch.Draw(game.Layouts[1], new Vector2((int)game.RenderBuffer.Width / 2 - (int)(game.Layouts[1].Width / 2), (int)game.RenderBuffer.Height / 2 - (int)(game.Layouts[1].Height / 2)), Color.White);
-                        // Layouts index 3 + controller number selects the per-player label drawn
-                        // above the pause menu.
-                        game.SpriteBatch.Draw(game.Layouts[3 + AuxFunc.PlayerIndexToNum(paddleController.PlayerIndex)],
-                            new Vector2((int)game.RenderBuffer.Width / 2 - (int)(game.Layouts[3 + AuxFunc.PlayerIndexToNum(paddleController.PlayerIndex)].Width / 2), (int)game.RenderBuffer.Height / 2 - (int)(game.Layouts[1].Height / 2) - game.Layouts[3 + AuxFunc.PlayerIndexToNum(paddleController.PlayerIndex)].Height), Color.White);
+                        game.SpriteBatch.Draw(game.Layouts[(int)Game1.LayoutsIndex.Pause], new Vector2(game.RenderBuffer.Width / 2 - game.Layouts[(int)Game1.LayoutsIndex.Pause].Width / 2, game.RenderBuffer.Height / 2 - game.Layouts[(int)Game1.LayoutsIndex.Pause].Height / 2), Color.White);
+                        // Layouts index XboxGuide1 + controller number selects the per-player label
+                        // drawn above the pause menu.
+                        game.SpriteBatch.Draw(game.Layouts[(int)Game1.LayoutsIndex.XboxGuide1 + AuxFunc.PlayerIndexToNum(paddleController.PlayerIndex)],
+                            new Vector2(game.RenderBuffer.Width / 2 - game.Layouts[(int)Game1.LayoutsIndex.XboxGuide1 + AuxFunc.PlayerIndexToNum(paddleController.PlayerIndex)].Width / 2, game.RenderBuffer.Height / 2 - game.Layouts[(int)Game1.LayoutsIndex.Pause].Height / 2 - game.Layouts[(int)Game1.LayoutsIndex.XboxGuide1 + AuxFunc.PlayerIndexToNum(paddleController.PlayerIndex)].Height), Color.White);
                     }
                     else if (pauseCounter == 2)
                     {
-                        game.SpriteBatch.Draw(game.Layouts[1], new Vector2((int)game.RenderBuffer.Width / 2 - (int)(game.Layouts[1].Width / 2), (int)game.RenderBuffer.Height / 2 - (game.Layouts[1].Height)), Color.White);
-                        game.SpriteBatch.Draw(game.Layouts[3 + AuxFunc.PlayerIndexToNum(paddleController.PlayerIndex)],
-                            new Vector2((int)game.RenderBuffer.Width / 2 - (int)(game.Layouts[3 + AuxFunc.PlayerIndexToNum(paddleController.PlayerIndex)].Width / 2), (int)game.RenderBuffer.Height / 2 - (int)(game.Layouts[1].Height) -
-                                game.Layouts[3 + AuxFunc.PlayerIndexToNum(paddleController.PlayerIndex)].Height), Color.White);
-                        game.SpriteBatch.Draw(game.Layouts[2], new Vector2((int)game.RenderBuffer.Width / 2 - (int)(game.Layouts[2].Width / 2), (int)game.RenderBuffer.Height / 2), Color.White);
+                        game.SpriteBatch.Draw(game.Layouts[(int)Game1.LayoutsIndex.Pause], new Vector2(game.RenderBuffer.Width / 2 - game.Layouts[(int)Game1.LayoutsIndex.Pause].Width / 2, game.RenderBuffer.Height / 2 - game.Layouts[(int)Game1.LayoutsIndex.Pause].Height), Color.White);
+                        game.SpriteBatch.Draw(game.Layouts[(int)Game1.LayoutsIndex.XboxGuide1 + AuxFunc.PlayerIndexToNum(paddleController.PlayerIndex)],
+                            new Vector2(game.RenderBuffer.Width / 2 - game.Layouts[(int)Game1.LayoutsIndex.XboxGuide1 + AuxFunc.PlayerIndexToNum(paddleController.PlayerIndex)].Width / 2, game.RenderBuffer.Height / 2 - game.Layouts[(int)Game1.LayoutsIndex.Pause].Height -
+                                game.Layouts[(int)Game1.LayoutsIndex.XboxGuide1 + AuxFunc.PlayerIndexToNum(paddleController.PlayerIndex)].Height), Color.White);
+                        game.SpriteBatch.Draw(game.Layouts[(int)Game1.LayoutsIndex.QuitSure], new Vector2(game.RenderBuffer.Width / 2 - game.Layouts[(int)Game1.LayoutsIndex.QuitSure].Width / 2, game.RenderBuffer.Height / 2), Color.White);
                     }
                     else
                     {
@@ -1098,19 +1097,19 @@ namespace Neon_Paddles.Screens
         /// True only on the update where the flag goes from released to pressed, so holding a
         /// button triggers once.
         /// </summary>
-        bool CheckNewInputState(uint currentState, uint lastState, Input.InputState state)
+        bool CheckNewInputState(uint currentState, uint lastState, Input.InputState inputFlag)
         {
-            bool val = false;
+            bool isNewPress = false;
 
-            if ((currentState & (uint)state) != 0)
+            if ((currentState & (uint)inputFlag) != 0)
             {
-                if ((lastState & (uint)state) == 0)
+                if ((lastState & (uint)inputFlag) == 0)
                 {
-                    val = true;
+                    isNewPress = true;
                 }
             }
 
-            return val;
+            return isNewPress;
         }
 
         /// <summary>
@@ -1156,53 +1155,53 @@ namespace Neon_Paddles.Screens
         /// order 0 and 1, then 2 and 3. Left paddles share energy[0] and right paddles share
         /// energy[1].
         /// </summary>
-        void InitializePaddles(Game1.MatchConfiguration.GameMode mode, int[] number, PaddleSizes[] sizes, PlayerIndex[] playerIndexes, bool[] leftSticks)
+        void InitializePaddles(Game1.MatchConfiguration.GameMode mode, int[] paddleCounts, PaddleSizes[] sizes, PlayerIndex[] playerIndexes, bool[] leftSticks)
         {
             paddles.Clear();
 
-            bool[] left = new bool[4];
+            bool[] useLeftStick = new bool[4];
 
             // If a side has two paddles but fewer than two players, one controller drives both.
             // The first paddle uses the left stick and the second the right stick.
-            if (game.LeftPlayers.Count < 2 && number[0] > 1)
+            if (game.LeftPlayers.Count < 2 && paddleCounts[0] > 1)
             {
-                left[0] = true;
-                left[1] = false;
+                useLeftStick[0] = true;
+                useLeftStick[1] = false;
             }
             else
             {
-                left[0] = leftSticks[0];
-                left[1] = leftSticks[1];
+                useLeftStick[0] = leftSticks[0];
+                useLeftStick[1] = leftSticks[1];
             }
-            if (game.RightPlayers.Count < 2 && number[1] > 1)
+            if (game.RightPlayers.Count < 2 && paddleCounts[1] > 1)
             {
-                left[2] = true;
-                left[3] = false;
+                useLeftStick[2] = true;
+                useLeftStick[3] = false;
             }
             else
             {
-                left[2] = leftSticks[2];
-                left[3] = leftSticks[3];
+                useLeftStick[2] = leftSticks[2];
+                useLeftStick[3] = leftSticks[3];
             }
 
-            paddles.Add(new Paddle(game.Sprites[(int)sizes[0] == (int)PaddleSizes.Short ? (int)Game1.SpritesIndex.PaddleBlueShort : (int)Game1.SpritesIndex.PaddleBlue],
-                game.Sprites[(int)Game1.SpritesIndex.PaddleAuraBlue], playerIndexes[0], left[0], 0, energy[0]));
+            paddles.Add(new Paddle(game.Sprites[sizes[0] == PaddleSizes.Short ? (int)Game1.SpritesIndex.PaddleBlueShort : (int)Game1.SpritesIndex.PaddleBlue],
+                game.Sprites[(int)Game1.SpritesIndex.PaddleAuraBlue], playerIndexes[0], useLeftStick[0], 0, energy[0]));
 
-            if (number[0] > 1)
+            if (paddleCounts[0] > 1)
             {
-                paddles.Add(new Paddle(game.Sprites[(int)sizes[1] == (int)PaddleSizes.Short ? (int)Game1.SpritesIndex.PaddleBlueShort : (int)Game1.SpritesIndex.PaddleBlue],
-                    game.Sprites[(int)Game1.SpritesIndex.PaddleAuraBlue], playerIndexes[1], left[1], 1, energy[0]));
+                paddles.Add(new Paddle(game.Sprites[sizes[1] == PaddleSizes.Short ? (int)Game1.SpritesIndex.PaddleBlueShort : (int)Game1.SpritesIndex.PaddleBlue],
+                    game.Sprites[(int)Game1.SpritesIndex.PaddleAuraBlue], playerIndexes[1], useLeftStick[1], 1, energy[0]));
             }
 
             if (mode == Game1.MatchConfiguration.GameMode.Versus)
             {
-                if (number[1] > 1)
+                if (paddleCounts[1] > 1)
                 {
-                    paddles.Add(new Paddle(game.Sprites[(int)sizes[2] == (int)PaddleSizes.Short ? (int)Game1.SpritesIndex.PaddleRedShort : (int)Game1.SpritesIndex.PaddleRed],
-                        game.Sprites[(int)Game1.SpritesIndex.PaddleAuraRed], playerIndexes[2], left[2], 2, energy[1]));
+                    paddles.Add(new Paddle(game.Sprites[sizes[2] == PaddleSizes.Short ? (int)Game1.SpritesIndex.PaddleRedShort : (int)Game1.SpritesIndex.PaddleRed],
+                        game.Sprites[(int)Game1.SpritesIndex.PaddleAuraRed], playerIndexes[2], useLeftStick[2], 2, energy[1]));
                 }
-                paddles.Add(new Paddle(game.Sprites[(int)sizes[3] == (int)PaddleSizes.Short ? (int)Game1.SpritesIndex.PaddleRedShort : (int)Game1.SpritesIndex.PaddleRed],
-                    game.Sprites[(int)Game1.SpritesIndex.PaddleAuraRed], playerIndexes[3], left[3], 3, energy[1]));
+                paddles.Add(new Paddle(game.Sprites[sizes[3] == PaddleSizes.Short ? (int)Game1.SpritesIndex.PaddleRedShort : (int)Game1.SpritesIndex.PaddleRed],
+                    game.Sprites[(int)Game1.SpritesIndex.PaddleAuraRed], playerIndexes[3], useLeftStick[3], 3, energy[1]));
             }
          }
 
@@ -1313,7 +1312,7 @@ namespace Neon_Paddles.Screens
                 // The wall is 80 px wide, its right edge at X 1920. It moves back and forth over
                 // 450 px to the left of that position.
                 wall = new Wall(config.WallType, game.Sprites[(int)Game1.SpritesIndex.Wall], game.Sprites[(int)Game1.SpritesIndex.WallEnergy],
-                    new Rectangle((int)(BallStartPosition.Right - 80), 0, 80, 1080), energy[1]);
+                    new Rectangle((int)(BallStartPosition.Right - 80), 0, 80, Game1.ScreenSizeHeight), energy[1]);
                 wall.MoveFrom = wall.Area.X;
 	            wall.MoveTo = wall.Area.X - 450;
                 wall.Speed = (int)config.WallSpeed;
@@ -1326,7 +1325,7 @@ namespace Neon_Paddles.Screens
             // Top sideband
             sidebands.Add(new Sideband(config.SidebandTypes[0],
                 game.Sprites[(int)Game1.SpritesIndex.Sideband], game.Sprites[(int)Game1.SpritesIndex.SidebandEnergy],
-                new Rectangle(0, 0, 1920, 80), false));
+                new Rectangle(0, 0, Game1.ScreenSizeWidth, 80), false));
             // The top band collides on its lower face and moves down to Y 250. The bottom band
             // collides on its upper face and moves up to Y 750, which is why its speed is negated.
             sidebands[0].Collisions.Add(new Collision(Collision.CollisionType.Down, sidebands[0].Area, Point.Zero));
@@ -1340,7 +1339,7 @@ namespace Neon_Paddles.Screens
             // Bottom sideband
             sidebands.Add(new Sideband(config.SidebandTypes[1],
                 game.Sprites[(int)Game1.SpritesIndex.Sideband], game.Sprites[(int)Game1.SpritesIndex.SidebandEnergy],
-                new Rectangle(0, 1000, 1920, 80), true));
+                new Rectangle(0, 1000, Game1.ScreenSizeWidth, 80), true));
             sidebands[1].Collisions.Add(new Collision(Collision.CollisionType.Up, sidebands[1].Area, Point.Zero));
             sidebands[1].SetCollisions();
             sidebands[1].MoveFrom = sidebands[1].Area.Y;
@@ -1353,15 +1352,15 @@ namespace Neon_Paddles.Screens
             if ((config.Obstacles & UpDownType.Up) != 0)
             {
                 sidebands.Add(new Sideband(SidebandType.Follow,
-                    game.Sprites[(int)Game1.SpritesIndex.SidebandAddon], game.Sprites[(int)Game1.SpritesIndex.SidebandAddonEnergy], new Rectangle((int)game.RenderBuffer.Width / 2 - 40, 80, 80, 160), false));
-                // The collision strips are HitsForNextLevel (20) px thick and are offset to the
+                    game.Sprites[(int)Game1.SpritesIndex.SidebandAddon], game.Sprites[(int)Game1.SpritesIndex.SidebandAddonEnergy], new Rectangle(game.RenderBuffer.Width / 2 - 40, 80, 80, 160), false));
+                // The collision strips are Ball.CollisionSize (20) px thick and are offset to the
                 // obstacle's faces that the ball can reach.
                 sidebands[sidebands.Count - 1].Collisions.Add(new Collision(Collision.CollisionType.Down,
-                    new Rectangle(0, 0, sidebands[sidebands.Count - 1].Area.Width, HitsForNextLevel), new Point(0, sidebands[sidebands.Count - 1].Area.Height - HitsForNextLevel)));
+                    new Rectangle(0, 0, sidebands[sidebands.Count - 1].Area.Width, Ball.CollisionSize), new Point(0, sidebands[sidebands.Count - 1].Area.Height - Ball.CollisionSize)));
                 sidebands[sidebands.Count - 1].Collisions.Add(new Collision(Collision.CollisionType.Right,
-                    new Rectangle(0, 0, HitsForNextLevel, sidebands[sidebands.Count - 1].Area.Height), new Point(sidebands[sidebands.Count - 1].Area.Width - HitsForNextLevel, 0)));
+                    new Rectangle(0, 0, Ball.CollisionSize, sidebands[sidebands.Count - 1].Area.Height), new Point(sidebands[sidebands.Count - 1].Area.Width - Ball.CollisionSize, 0)));
                 sidebands[sidebands.Count - 1].Collisions.Add(new Collision(Collision.CollisionType.Left,
-                    new Rectangle(0, 0, HitsForNextLevel, sidebands[sidebands.Count - 1].Area.Height), new Point(0, 0)));
+                    new Rectangle(0, 0, Ball.CollisionSize, sidebands[sidebands.Count - 1].Area.Height), new Point(0, 0)));
                 sidebands[sidebands.Count - 1].SetCollisions();
                 // Obstacles hang from a band through Follow, so they move with it.
                 sidebands[sidebands.Count - 1].Follow = sidebands[0];
@@ -1369,13 +1368,13 @@ namespace Neon_Paddles.Screens
             if ((config.Obstacles & UpDownType.Down) != 0)
             {
                 sidebands.Add(new Sideband(SidebandType.Follow,
-                    game.Sprites[(int)Game1.SpritesIndex.SidebandAddon], game.Sprites[(int)Game1.SpritesIndex.SidebandAddonEnergy], new Rectangle((int)game.RenderBuffer.Width / 2 - 40, 840, 80, 160), true));
+                    game.Sprites[(int)Game1.SpritesIndex.SidebandAddon], game.Sprites[(int)Game1.SpritesIndex.SidebandAddonEnergy], new Rectangle(game.RenderBuffer.Width / 2 - 40, 840, 80, 160), true));
                 sidebands[sidebands.Count - 1].Collisions.Add(new Collision(Collision.CollisionType.Up,
-                    new Rectangle(0, 0, sidebands[sidebands.Count - 1].Area.Width, HitsForNextLevel), new Point(0, 0)));
+                    new Rectangle(0, 0, sidebands[sidebands.Count - 1].Area.Width, Ball.CollisionSize), new Point(0, 0)));
                 sidebands[sidebands.Count - 1].Collisions.Add(new Collision(Collision.CollisionType.Right,
-                    new Rectangle(0, 0, HitsForNextLevel, sidebands[sidebands.Count - 1].Area.Height), new Point(sidebands[sidebands.Count - 1].Area.Width - HitsForNextLevel, 0)));
+                    new Rectangle(0, 0, Ball.CollisionSize, sidebands[sidebands.Count - 1].Area.Height), new Point(sidebands[sidebands.Count - 1].Area.Width - Ball.CollisionSize, 0)));
                 sidebands[sidebands.Count - 1].Collisions.Add(new Collision(Collision.CollisionType.Left,
-                    new Rectangle(0, 0, HitsForNextLevel, sidebands[sidebands.Count - 1].Area.Height), new Point(0, 0)));
+                    new Rectangle(0, 0, Ball.CollisionSize, sidebands[sidebands.Count - 1].Area.Height), new Point(0, 0)));
                 sidebands[sidebands.Count - 1].SetCollisions();
                 sidebands[sidebands.Count - 1].Follow = sidebands[1];
             }
@@ -1386,17 +1385,17 @@ namespace Neon_Paddles.Screens
                 sidebands.Add(new Sideband(SidebandType.Follow,
                     game.Sprites[(int)Game1.SpritesIndex.SidebandAddon], game.Sprites[(int)Game1.SpritesIndex.SidebandAddonEnergy], new Rectangle((int)(BallStartPosition.Left + 40), 80, 80, 160), false));
                 sidebands[sidebands.Count - 1].Collisions.Add(new Collision(Collision.CollisionType.Down,
-                    new Rectangle(0, 0, sidebands[sidebands.Count - 1].Area.Width, HitsForNextLevel), new Point(0, sidebands[sidebands.Count - 1].Area.Height - HitsForNextLevel)));
+                    new Rectangle(0, 0, sidebands[sidebands.Count - 1].Area.Width, Ball.CollisionSize), new Point(0, sidebands[sidebands.Count - 1].Area.Height - Ball.CollisionSize)));
                 sidebands[sidebands.Count - 1].Collisions.Add(new Collision(Collision.CollisionType.Right,
-                    new Rectangle(0, 0, HitsForNextLevel, sidebands[sidebands.Count - 1].Area.Height), new Point(sidebands[sidebands.Count - 1].Area.Width - HitsForNextLevel, 0)));
+                    new Rectangle(0, 0, Ball.CollisionSize, sidebands[sidebands.Count - 1].Area.Height), new Point(sidebands[sidebands.Count - 1].Area.Width - Ball.CollisionSize, 0)));
                 sidebands[sidebands.Count - 1].SetCollisions();
                 sidebands[sidebands.Count - 1].Follow = sidebands[0];
                 sidebands.Add(new Sideband(SidebandType.Follow,
                     game.Sprites[(int)Game1.SpritesIndex.SidebandAddon], game.Sprites[(int)Game1.SpritesIndex.SidebandAddonEnergy], new Rectangle((int)(BallStartPosition.Left + 40), 840, 80, 160), true));
                 sidebands[sidebands.Count - 1].Collisions.Add(new Collision(Collision.CollisionType.Up,
-                    new Rectangle(0, 0, sidebands[sidebands.Count - 1].Area.Width, HitsForNextLevel), new Point(0, 0)));
+                    new Rectangle(0, 0, sidebands[sidebands.Count - 1].Area.Width, Ball.CollisionSize), new Point(0, 0)));
                 sidebands[sidebands.Count - 1].Collisions.Add(new Collision(Collision.CollisionType.Right,
-                    new Rectangle(0, 0, HitsForNextLevel, sidebands[sidebands.Count - 1].Area.Height), new Point(sidebands[sidebands.Count - 1].Area.Width - HitsForNextLevel, 0)));
+                    new Rectangle(0, 0, Ball.CollisionSize, sidebands[sidebands.Count - 1].Area.Height), new Point(sidebands[sidebands.Count - 1].Area.Width - Ball.CollisionSize, 0)));
                 sidebands[sidebands.Count - 1].SetCollisions();
                 sidebands[sidebands.Count - 1].Follow = sidebands[1];
             }
@@ -1407,64 +1406,64 @@ namespace Neon_Paddles.Screens
                 sidebands.Add(new Sideband(SidebandType.Follow,
                     game.Sprites[(int)Game1.SpritesIndex.SidebandAddon], game.Sprites[(int)Game1.SpritesIndex.SidebandAddonEnergy], new Rectangle((int)(BallStartPosition.Right - 80), 80, 80, 160), false));
                 sidebands[sidebands.Count - 1].Collisions.Add(new Collision(Collision.CollisionType.Down,
-                    new Rectangle(0, 0, sidebands[sidebands.Count - 1].Area.Width, HitsForNextLevel), new Point(0, sidebands[sidebands.Count - 1].Area.Height - HitsForNextLevel)));
+                    new Rectangle(0, 0, sidebands[sidebands.Count - 1].Area.Width, Ball.CollisionSize), new Point(0, sidebands[sidebands.Count - 1].Area.Height - Ball.CollisionSize)));
                 sidebands[sidebands.Count - 1].Collisions.Add(new Collision(Collision.CollisionType.Left,
-                    new Rectangle(0, 0, HitsForNextLevel, sidebands[sidebands.Count - 1].Area.Height), new Point(0, 0)));
+                    new Rectangle(0, 0, Ball.CollisionSize, sidebands[sidebands.Count - 1].Area.Height), new Point(0, 0)));
                 sidebands[sidebands.Count - 1].SetCollisions();
                 sidebands[sidebands.Count - 1].Follow = sidebands[0];
                 sidebands.Add(new Sideband(SidebandType.Follow,
                     game.Sprites[(int)Game1.SpritesIndex.SidebandAddon], game.Sprites[(int)Game1.SpritesIndex.SidebandAddonEnergy], new Rectangle((int)(BallStartPosition.Right - 80), 840, 80, 160), true));
                 sidebands[sidebands.Count - 1].Collisions.Add(new Collision(Collision.CollisionType.Up,
-                    new Rectangle(0, 0, sidebands[sidebands.Count - 1].Area.Width, HitsForNextLevel), new Point(0, 0)));
+                    new Rectangle(0, 0, sidebands[sidebands.Count - 1].Area.Width, Ball.CollisionSize), new Point(0, 0)));
                 sidebands[sidebands.Count - 1].Collisions.Add(new Collision(Collision.CollisionType.Left,
-                    new Rectangle(0, 0, HitsForNextLevel, sidebands[sidebands.Count - 1].Area.Height), new Point(0, 0)));
+                    new Rectangle(0, 0, Ball.CollisionSize, sidebands[sidebands.Count - 1].Area.Height), new Point(0, 0)));
                 sidebands[sidebands.Count - 1].SetCollisions();
                 sidebands[sidebands.Count - 1].Follow = sidebands[1];
 			}
 
-            int[] number = new int[2];
+            int[] paddleCounts = new int[2];
             PaddleSizes[] sizes = new PaddleSizes[4];
 
 
             if (mode == Game1.MatchConfiguration.GameMode.Versus)
             {
-                number = game.MatchConfig.PaddlesNumber;
+                paddleCounts = game.MatchConfig.PaddlesNumber;
                 sizes = game.MatchConfig.PaddlesSize;
             }
             else if (mode == Game1.MatchConfiguration.GameMode.Score)
             {
                 sizes = game.MatchConfig.PaddlesSize;
-                number[0] = game.MatchConfig.PaddlesNumber[0];
-                number[1] = 0;
+                paddleCounts[0] = game.MatchConfig.PaddlesNumber[0];
+                paddleCounts[1] = 0;
             }
             else if (mode == Game1.MatchConfiguration.GameMode.Practice)
             {
                 sizes = game.MatchConfig.PaddlesSize;
-                number[0] = game.MatchConfig.PaddlesNumber[0];
-                number[1] = 0;
+                paddleCounts[0] = game.MatchConfig.PaddlesNumber[0];
+                paddleCounts[1] = 0;
             }
 
-            bool[] left = new bool[4];
+            bool[] leftSticks = new bool[4];
 
             if (game.LeftPlayers.Count > 0)
             {
-                left[0] = game.MatchConfig.LeftSticks[AuxFunc.PlayerIndexToNum(game.LeftPlayers[0])];
+                leftSticks[0] = game.MatchConfig.LeftSticks[AuxFunc.PlayerIndexToNum(game.LeftPlayers[0])];
             }
             if (game.LeftPlayers.Count > 1)
             {
-                left[1] = game.MatchConfig.LeftSticks[AuxFunc.PlayerIndexToNum(game.LeftPlayers[1])];
+                leftSticks[1] = game.MatchConfig.LeftSticks[AuxFunc.PlayerIndexToNum(game.LeftPlayers[1])];
             }
             if (game.RightPlayers.Count > 1)
             {
-                left[2] = game.MatchConfig.LeftSticks[AuxFunc.PlayerIndexToNum(game.RightPlayers[1])];
+                leftSticks[2] = game.MatchConfig.LeftSticks[AuxFunc.PlayerIndexToNum(game.RightPlayers[1])];
             }
             if (game.RightPlayers.Count > 0)
             {
-                left[3] = game.MatchConfig.LeftSticks[AuxFunc.PlayerIndexToNum(game.RightPlayers[0])];
+                leftSticks[3] = game.MatchConfig.LeftSticks[AuxFunc.PlayerIndexToNum(game.RightPlayers[0])];
             }
 
-            InitializePaddles(game.MatchConfig.Mode, number, sizes,
-                game.MatchConfig.PaddlesController, left);
+            InitializePaddles(game.MatchConfig.Mode, paddleCounts, sizes,
+                game.MatchConfig.PaddlesController, leftSticks);
 
             // Marks A as already held, so the press that confirmed the menu or restart does not
             // count as a new press and serve at once.
@@ -1501,17 +1500,17 @@ namespace Neon_Paddles.Screens
         /// </summary>
         Texture2D GenerateLevelTexture(int levelNumber)
         {
-            string strLevel = "";
+            string leadingZero = "";
             if (levelNumber < 10)
             {
-                strLevel = "0";
+                leadingZero = "0";
             }
             game.GraphicsDevice.SetRenderTarget(renderLevelPoster);
             game.GraphicsDevice.Clear(ClearOptions.Target, new Color(new Vector4(0, 0, 0, 0)), 1f, 0);
             game.SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
             game.SpriteBatch.Draw(levelTex, Vector2.Zero, Color.White);
-            game.SpriteBatch.DrawString(numbersLevel, strLevel + levelNumber.ToString(), new Vector2(renderLevelPoster.Width - numbersLevel.MeasureString(strLevel + levelNumber.ToString()).X, 0), Color.White);
+            game.SpriteBatch.DrawString(numbersLevel, leadingZero + levelNumber.ToString(), new Vector2(renderLevelPoster.Width - numbersLevel.MeasureString(leadingZero + levelNumber.ToString()).X, 0), Color.White);
 
             game.SpriteBatch.End();
 
@@ -1531,7 +1530,7 @@ namespace Neon_Paddles.Screens
             if (mode == Game1.MatchConfiguration.GameMode.Versus || mode == Game1.MatchConfiguration.GameMode.Practice)
             {
                 stageconfig = game.StageConfig;
-                postersPassive.Add(new FaddingPoster(new Vector2((int)game.RenderBuffer.Width / 2, (int)game.RenderBuffer.Height / 2), 3.0f, 1.0f, 0, AuraAlphaHit, 0, 30, 120, serveTex, game.Sound.GetCue("Level")));
+                postersPassive.Add(new FaddingPoster(new Vector2(game.RenderBuffer.Width / 2, game.RenderBuffer.Height / 2), 3.0f, 1.0f, 0, AuraAlphaHit, 0, 30, 120, serveTex, game.Sound.GetCue("Level")));
 			}
             else if (mode == Game1.MatchConfiguration.GameMode.Score)
             {
@@ -1559,7 +1558,7 @@ namespace Neon_Paddles.Screens
 
             // Level numbers on screen start at 1 while the index starts at 0.
             Texture2D tex = GenerateLevelTexture(game.MatchConfig.Level + 1);
-			postersPassive.Add(new FaddingPoster(new Vector2((int)game.RenderBuffer.Width / 2, (int)game.RenderBuffer.Height / 2), 3.0f, 1.0f, 0, AuraAlphaHit, 0, 30, 120, tex, game.Sound.GetCue("Level")));
+			postersPassive.Add(new FaddingPoster(new Vector2(game.RenderBuffer.Width / 2, game.RenderBuffer.Height / 2), 3.0f, 1.0f, 0, AuraAlphaHit, 0, 30, 120, tex, game.Sound.GetCue("Level")));
 		}
 
         /// <summary>
@@ -1571,7 +1570,7 @@ namespace Neon_Paddles.Screens
             foreach (var poster in updateList)
             {
                 poster.Update();
-                if (poster.IsFInished == true)
+                if (poster.IsFinished == true)
                 {
                     removeList.Add(poster);
                 }
