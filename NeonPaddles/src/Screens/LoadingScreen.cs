@@ -32,13 +32,13 @@ namespace Neon_Paddles.Screens
 
             // Layout is authored for 1920x1080; on a 1280x720 back buffer both factors are 0.667,
             // so the image keeps its screen proportion.
-            float num = this.game.GraphicsDevice.PresentationParameters.BackBufferWidth / 1920f;
-            float num2 = this.game.GraphicsDevice.PresentationParameters.BackBufferHeight / 1080f;
+            float scaleX = this.game.GraphicsDevice.PresentationParameters.BackBufferWidth / (float)Game1.ScreenSizeWidth;
+            float scaleY = this.game.GraphicsDevice.PresentationParameters.BackBufferHeight / (float)Game1.ScreenSizeHeight;
             // Centres the scaled image: for a 600 px wide texture at 1280 px, X = 640 - 300*0.667
             // = 440.
-            int num3 = (this.game.GraphicsDevice.PresentationParameters.BackBufferWidth >> 1) - ((int)((((float)(this.game.LoadingTexture.Width >> 1)) * num)));
-            int num4 = (this.game.GraphicsDevice.PresentationParameters.BackBufferHeight >> 1) - ((int)((((float)(this.game.LoadingTexture.Height >> 1)) * num2)));
-            this.game.SpriteBatch.Draw(this.game.LoadingTexture, new Rectangle(num3, num4, (int)(this.game.LoadingTexture.Width * num), (int)(this.game.LoadingTexture.Height * num2)), Color.White);
+            int x = (this.game.GraphicsDevice.PresentationParameters.BackBufferWidth >> 1) - (int)((this.game.LoadingTexture.Width >> 1) * scaleX);
+            int y = (this.game.GraphicsDevice.PresentationParameters.BackBufferHeight >> 1) - (int)((this.game.LoadingTexture.Height >> 1) * scaleY);
+            this.game.SpriteBatch.Draw(this.game.LoadingTexture, new Rectangle(x, y, (int)(this.game.LoadingTexture.Width * scaleX), (int)(this.game.LoadingTexture.Height * scaleY)), Color.White);
             
             this.game.SpriteBatch.End();
 

@@ -31,7 +31,7 @@ namespace Neon_Paddles.Screens
         string szCurrentScreen;
         int alphaOption;
         int alphaOptionInc = 8;
-        SpriteFont levelfont;
+        SpriteFont numbersFont;
         int HelpIndex = HelpMin;
         Texture2D highscores_line;
 
@@ -66,8 +66,8 @@ namespace Neon_Paddles.Screens
                 // Marks B/Back as already held on both states, so a press carried over from the
                 // game is not seen as a new press that would back out of the menu on the first
                 // frame.
-                input.LastState.InputState |= (int)(MenuInput.InputState.ButtonB | MenuInput.InputState.Back);
-                input.State.InputState |= (int)(MenuInput.InputState.ButtonB | MenuInput.InputState.Back);
+                input.LastState.InputState |= (uint)(MenuInput.InputState.ButtonB | MenuInput.InputState.Back);
+                input.State.InputState |= (uint)(MenuInput.InputState.ButtonB | MenuInput.InputState.Back);
             }
 
             base.Initialize();
@@ -76,7 +76,7 @@ namespace Neon_Paddles.Screens
         {
             try
             {
-                levelfont = game.NumbersScoreFont;
+                numbersFont = game.NumbersScoreFont;
                 screens = game.MenuScreens;
                 highscores_line = game.Content.Load<Texture2D>("Menus/horizontal line");
             }
@@ -136,7 +136,7 @@ namespace Neon_Paddles.Screens
                     }
                     // Player data is loaded only for a signed-in pad; a guest can still reach the
                     // main menu.
-                    if ((mainPlayerIndex.HasValue) && (Gamer.SignedInGamers[mainPlayerIndex.Value] != null))
+                    if (mainPlayerIndex.HasValue && Gamer.SignedInGamers[mainPlayerIndex.Value] != null)
                     {
                         game.PlayerData = new Player(Gamer.SignedInGamers[mainPlayerIndex.Value]);
                         game.Operations.Add(Game1.OperationType.LoadPlayerData);
@@ -167,19 +167,18 @@ namespace Neon_Paddles.Screens
             switch (szCurrentScreen)
             {
                 case "Controllers Config":
-                    int nMin, nMax;
-                    nMin = nMax = 2;
+                    int maxRightPlayers, maxLeftPlayers;
+                    maxRightPlayers = maxLeftPlayers = 2;
                     switch (screens["Play"].OptionSelected)
                     {
                         case 0:
                             if (Gamer.SignedInGamers[mainPlayerIndex.Value] == null)
                                 DoAction(GameOption.Actions.GoToMenuScreenLayout, "Play");
 
-                            nMin = 0;
-                            // A paddle setup value of 0 or 2 (a single-paddle type) allows one
-                            // left player; 1 or 3 (a double type) allows two. Score mode never has
-                            // right players.
-                            nMax = screens["Config_Score Mode"].Options[1].OptionSelected == 0 || screens["Config_Score Mode"].Options[1].OptionSelected == 2 ? 1 : 2;
+                            maxRightPlayers = 0;
+                            // A single-paddle type allows one left player, a double type two.
+                            // Score mode never has right players.
+                            maxLeftPlayers = screens["Config_Score Mode"].Options[1].OptionSelected == (int)PaddlesConfigType.SingleLarge || screens["Config_Score Mode"].Options[1].OptionSelected == (int)PaddlesConfigType.SingleShort ? 1 : 2;
 
                             if (!game.LeftPlayers.Contains(mainPlayerIndex.Value))
                             {
@@ -189,22 +188,20 @@ namespace Neon_Paddles.Screens
                             break;
                         case 1:
                             // The left side's paddle type decides how many left players are
-                            // allowed (nMax), and the right side's paddle type decides how many
-                            // right players are allowed (nMin), so nMin here is the right-side cap
-                            // and not a minimum.
-                            nMax = screens["Config_Versus Mode"].Options[0].OptionSelected == 0 || screens["Config_Versus Mode"].Options[0].OptionSelected == 2 ? 1 : 2;
-                            nMin = screens["Config_Versus Mode"].Options[2].OptionSelected == 0 || screens["Config_Versus Mode"].Options[2].OptionSelected == 2 ? 1 : 2;
+                            // allowed, and the right side's paddle type how many right players.
+                            maxLeftPlayers = screens["Config_Versus Mode"].Options[0].OptionSelected == (int)PaddlesConfigType.SingleLarge || screens["Config_Versus Mode"].Options[0].OptionSelected == (int)PaddlesConfigType.SingleShort ? 1 : 2;
+                            maxRightPlayers = screens["Config_Versus Mode"].Options[2].OptionSelected == (int)PaddlesConfigType.SingleLarge || screens["Config_Versus Mode"].Options[2].OptionSelected == (int)PaddlesConfigType.SingleShort ? 1 : 2;
                             break;
                         case 2:
-                            nMin = 0;
-                            nMax = screens["Config_Practice Mode"].Options[0].OptionSelected == 0 || screens["Config_Practice Mode"].Options[0].OptionSelected == 2 ? 1 : 2;
+                            maxRightPlayers = 0;
+                            maxLeftPlayers = screens["Config_Practice Mode"].Options[0].OptionSelected == (int)PaddlesConfigType.SingleLarge || screens["Config_Practice Mode"].Options[0].OptionSelected == (int)PaddlesConfigType.SingleShort ? 1 : 2;
                             break;
                     }
                     // Lists are trimmed every frame, so changing a paddle type to single drops the
                     // player who joined last on that side.
-                    while (game.LeftPlayers.Count > nMax)
+                    while (game.LeftPlayers.Count > maxLeftPlayers)
                         game.LeftPlayers.RemoveAt(game.LeftPlayers.Count - 1);
-                    while (game.RightPlayers.Count > nMin)
+                    while (game.RightPlayers.Count > maxRightPlayers)
                         game.RightPlayers.RemoveAt(game.RightPlayers.Count - 1);
 
                     for (PlayerIndex i = PlayerIndex.One; i <= PlayerIndex.Four; i++)
@@ -220,7 +217,7 @@ namespace Neon_Paddles.Screens
                                 game.RightPlayers.Remove(i);
                             else
                             {
-                                if (game.LeftPlayers.Count < nMax && !game.LeftPlayers.Contains(i))
+                                if (game.LeftPlayers.Count < maxLeftPlayers && !game.LeftPlayers.Contains(i))
                                     game.LeftPlayers.Add(i);
                             }
                             // A disconnected pad that has just been added is removed again at
@@ -235,7 +232,7 @@ namespace Neon_Paddles.Screens
                                 game.LeftPlayers.Remove(i);
                             else
                             {   
-                                if (game.RightPlayers.Count < nMin && !game.RightPlayers.Contains(i))
+                                if (game.RightPlayers.Count < maxRightPlayers && !game.RightPlayers.Contains(i))
                                     game.RightPlayers.Add(i);
                             }
                             GamePadState gs = GamePad.GetState(i);
@@ -247,7 +244,7 @@ namespace Neon_Paddles.Screens
                     }
                     break;
                 case "Config_Score Mode":
-                    if ((Gamer.SignedInGamers[mainPlayerIndex.Value] == null))
+                    if (Gamer.SignedInGamers[mainPlayerIndex.Value] == null)
                     {
                         DoAction(GameOption.Actions.GoToMenuScreenLayout, "Play");
                         break;
@@ -390,8 +387,8 @@ namespace Neon_Paddles.Screens
                             Texture2D icon = game.MatchConfig.LeftSticks[AuxFunc.PlayerIndexToNum(i)] ? game.Layouts[(int)Game1.LayoutsIndex.IconController] : game.Layouts[(int)Game1.LayoutsIndex.IconKeyboard];
                             // The controller icon sits 160 pixels left of the panel; the keyboard
                             // icon sits 7 pixels past its right edge.
-                            int inc = game.MatchConfig.LeftSticks[AuxFunc.PlayerIndexToNum(i)] ? -160 : 7 + game.Layouts[(int)Game1.LayoutsIndex.Panel].Width;
-                            game.SpriteBatch.Draw(icon, new Vector2(x+inc, y), Color.White);
+                            int iconOffsetX = game.MatchConfig.LeftSticks[AuxFunc.PlayerIndexToNum(i)] ? -160 : 7 + game.Layouts[(int)Game1.LayoutsIndex.Panel].Width;
+                            game.SpriteBatch.Draw(icon, new Vector2(x+iconOffsetX, y), Color.White);
                         }
                         else if (game.RightPlayers.Contains(i))
                         {
@@ -399,8 +396,8 @@ namespace Neon_Paddles.Screens
                             int y = (AuxFunc.PlayerIndexToNum(i) * 180) + 180;
                             game.SpriteBatch.Draw(game.Layouts[(int)Game1.LayoutsIndex.Panel], new Vector2(x, y), Color.White);
                             Texture2D icon = game.MatchConfig.LeftSticks[AuxFunc.PlayerIndexToNum(i)] ? game.Layouts[(int)Game1.LayoutsIndex.IconController] : game.Layouts[(int)Game1.LayoutsIndex.IconKeyboard];
-                            int inc = game.MatchConfig.LeftSticks[AuxFunc.PlayerIndexToNum(i)] ? -160 : 7 + game.Layouts[(int)Game1.LayoutsIndex.Panel].Width;
-                            game.SpriteBatch.Draw(icon, new Vector2(x + inc, y), Color.White);
+                            int iconOffsetX = game.MatchConfig.LeftSticks[AuxFunc.PlayerIndexToNum(i)] ? -160 : 7 + game.Layouts[(int)Game1.LayoutsIndex.Panel].Width;
+                            game.SpriteBatch.Draw(icon, new Vector2(x + iconOffsetX, y), Color.White);
                         }
                         else
                             game.SpriteBatch.Draw(game.Layouts[(int)Game1.LayoutsIndex.Panel], new Vector2((game.RenderBuffer.Width >> 1) - (game.Layouts[(int)Game1.LayoutsIndex.Panel].Width >> 1), (AuxFunc.PlayerIndexToNum(i) * 180) + 180), Color.White);
@@ -410,17 +407,17 @@ namespace Neon_Paddles.Screens
                 case "High Scores":
                     for (int i = 0; i < game.HighScores.Count; i++)
                     {
-                        string nZero = "";
+                        string zeroPadding = "";
                         // Pads the score with leading zeros to the digit count of uint.MaxValue
                         // (10 digits), so a score of 1234 is drawn as "0000001234" and every row
                         // is the same width.
                         for (int j = 0; j < uint.MaxValue.ToString().Length - game.HighScores[i].Score.ToString().Length; j++)
-                            nZero += "0";
+                            zeroPadding += "0";
                         // Row numbers get a leading zero below the tenth entry, so index 0 is
                         // shown as "01" and index 9 as "10".
                         String name = (i < 9 ? "0" : "") + (i + 1).ToString() + ".  " + game.HighScores[i].Name;
                         game.SpriteBatch.DrawString(game.MenuFont, name, new Vector2((game.RenderBuffer.Width>>1)-650, 190 + i * 60), Color.White);
-                        String score=nZero+game.HighScores[i].Score;
+                        String score=zeroPadding+game.HighScores[i].Score;
                         game.SpriteBatch.DrawString(game.MenuFont,score, new Vector2((game.RenderBuffer.Width >> 1) + 650 - game.MenuFont.MeasureString(score).X, 190 + i * 60), Color.White);
                         // The separator line runs from 20 pixels after the name to 20 pixels
                         // before the right-aligned score; its width is the gap between the two,
@@ -429,14 +426,14 @@ namespace Neon_Paddles.Screens
                     }
                     if (Gamer.SignedInGamers[mainPlayerIndex.Value] != null && !Guide.IsTrialMode)
                     {
-                        string nZero = "";
+                        string zeroPadding = "";
                         for (int j = 0; j < uint.MaxValue.ToString().Length - game.PlayerData.HighScore.ToString().Length; j++)
-                            nZero += "0";
+                            zeroPadding += "0";
                         String name = game.PlayerData.Gamer.Gamertag;
                         // The signed-in player's row sits below the table, at 190 + 11*60 + 22 =
                         // 872.
                         game.SpriteBatch.DrawString(game.MenuFont, name, new Vector2((game.RenderBuffer.Width >> 1) - 650, 190 + 11 * 60 + 22),Color.White);
-                        String score =nZero+ game.PlayerData.HighScore;
+                        String score =zeroPadding+ game.PlayerData.HighScore;
                         game.SpriteBatch.DrawString(game.MenuFont, score, new Vector2((game.RenderBuffer.Width >> 1) + 650 - game.MenuFont.MeasureString(score).X, 190 + 11 * 60 + 22), Color.White);
                         game.SpriteBatch.Draw(highscores_line, new Rectangle((game.RenderBuffer.Width >> 1) - 650 + (int)game.MenuFont.MeasureString(name).X + 20, 190 + 11 * 60 + 22 + 40, (game.RenderBuffer.Width >> 1) + 650 - (int)game.MenuFont.MeasureString(score).X - ((game.RenderBuffer.Width >> 1) - 650 + (int)game.MenuFont.MeasureString(name).X) - 40, highscores_line.Height), Color.White);
                         game.SpriteBatch.Draw(screens[szCurrentScreen].Images[0].ImageTexture,new Vector2((game.RenderBuffer.Width>>1)-(screens["High Scores"].Images[0].ImageTexture.Width>>1),817),Color.White);
@@ -453,7 +450,7 @@ namespace Neon_Paddles.Screens
                         // The level index is 0-based and shown 1-based with two digits, so index 4
                         // is drawn as "05".
                         nStr += (screens[szCurrentScreen].Options[0].OptionSelected + 1).ToString();
-                        game.SpriteBatch.DrawString(levelfont, nStr, new Vector2(screens[szCurrentScreen].Options[0].Right - levelfont.MeasureString(nStr).X, screens[szCurrentScreen].Options[0].Top + 10), Color.White);
+                        game.SpriteBatch.DrawString(numbersFont, nStr, new Vector2(screens[szCurrentScreen].Options[0].Right - numbersFont.MeasureString(nStr).X, screens[szCurrentScreen].Options[0].Top + 10), Color.White);
                         if (Guide.IsTrialMode)
                             game.SpriteBatch.Draw(screens[szCurrentScreen].Images[0].ImageTexture, new Vector2((game.RenderBuffer.Width >> 1) - (screens[szCurrentScreen].Images[0].ImageTexture.Width >> 1), 200 + 550), Color.White);
                     break;
@@ -463,7 +460,7 @@ namespace Neon_Paddles.Screens
                         nStr += "0";
                     // Points to win are (index+1)*5, so index 0 shows "05" and index 2 shows "15".
                     nStr += ((screens[szCurrentScreen].Options[6].OptionSelected + 1) * 5).ToString();
-                    game.SpriteBatch.DrawString(levelfont, nStr, new Vector2(screens[szCurrentScreen].Options[6].Right - levelfont.MeasureString(nStr).X, screens[szCurrentScreen].Options[6].Top - 12), Color.White);
+                    game.SpriteBatch.DrawString(numbersFont, nStr, new Vector2(screens[szCurrentScreen].Options[6].Right - numbersFont.MeasureString(nStr).X, screens[szCurrentScreen].Options[6].Top - 12), Color.White);
 
                     nStr = "";
                     // Percent values are the index times 5, padded to three digits; for example,
@@ -473,7 +470,7 @@ namespace Neon_Paddles.Screens
                     if (screens[szCurrentScreen].Options[12].OptionSelected < 2)
                         nStr += "0";
                     nStr += (screens[szCurrentScreen].Options[12].OptionSelected * 5).ToString();
-                    game.SpriteBatch.DrawString(levelfont, nStr, new Vector2(screens[szCurrentScreen].Options[12].Right - levelfont.MeasureString(nStr).X, screens[szCurrentScreen].Options[12].Top - 12), Color.White);
+                    game.SpriteBatch.DrawString(numbersFont, nStr, new Vector2(screens[szCurrentScreen].Options[12].Right - numbersFont.MeasureString(nStr).X, screens[szCurrentScreen].Options[12].Top - 12), Color.White);
             
                     nStr = "";
                     if (screens[szCurrentScreen].Options[13].OptionSelected < 10)
@@ -481,7 +478,7 @@ namespace Neon_Paddles.Screens
                     // Period values are shown with two digits as the raw index; ConfigCommon
                     // multiplies them by 60.
                     nStr += screens[szCurrentScreen].Options[13].OptionSelected.ToString();
-                    game.SpriteBatch.DrawString(levelfont, nStr, new Vector2(screens[szCurrentScreen].Options[13].Right - levelfont.MeasureString(nStr).X, screens[szCurrentScreen].Options[13].Top - 12), Color.White);
+                    game.SpriteBatch.DrawString(numbersFont, nStr, new Vector2(screens[szCurrentScreen].Options[13].Right - numbersFont.MeasureString(nStr).X, screens[szCurrentScreen].Options[13].Top - 12), Color.White);
             
                     nStr = "";
                     if (screens[szCurrentScreen].Options[15].OptionSelected < 20)
@@ -489,13 +486,13 @@ namespace Neon_Paddles.Screens
                     if (screens[szCurrentScreen].Options[15].OptionSelected < 2)
                         nStr += "0";
                     nStr += (screens[szCurrentScreen].Options[15].OptionSelected * 5).ToString();
-                    game.SpriteBatch.DrawString(levelfont, nStr, new Vector2(screens[szCurrentScreen].Options[15].Right - levelfont.MeasureString(nStr).X, screens[szCurrentScreen].Options[15].Top - 12), Color.White);
+                    game.SpriteBatch.DrawString(numbersFont, nStr, new Vector2(screens[szCurrentScreen].Options[15].Right - numbersFont.MeasureString(nStr).X, screens[szCurrentScreen].Options[15].Top - 12), Color.White);
 
                     nStr = "";
                     if (screens[szCurrentScreen].Options[16].OptionSelected < 10)
                         nStr += "0";
                     nStr += screens[szCurrentScreen].Options[16].OptionSelected.ToString();
-                    game.SpriteBatch.DrawString(levelfont, nStr, new Vector2(screens[szCurrentScreen].Options[16].Right - levelfont.MeasureString(nStr).X, screens[szCurrentScreen].Options[16].Top - 12), Color.White);
+                    game.SpriteBatch.DrawString(numbersFont, nStr, new Vector2(screens[szCurrentScreen].Options[16].Right - numbersFont.MeasureString(nStr).X, screens[szCurrentScreen].Options[16].Top - 12), Color.White);
                     break;
                 case "Config_Practice Mode":
                     nStr = "";
@@ -504,13 +501,13 @@ namespace Neon_Paddles.Screens
                     if (screens[szCurrentScreen].Options[4].OptionSelected < 2)
                         nStr += "0";
                     nStr += (screens[szCurrentScreen].Options[4].OptionSelected * 5).ToString();
-                    game.SpriteBatch.DrawString(levelfont, nStr, new Vector2(screens[szCurrentScreen].Options[4].Right - levelfont.MeasureString(nStr).X, screens[szCurrentScreen].Options[4].Top - 12), Color.White);
+                    game.SpriteBatch.DrawString(numbersFont, nStr, new Vector2(screens[szCurrentScreen].Options[4].Right - numbersFont.MeasureString(nStr).X, screens[szCurrentScreen].Options[4].Top - 12), Color.White);
             
                     nStr = "";
                     if (screens[szCurrentScreen].Options[5].OptionSelected < 10)
                         nStr += "0";
                     nStr += screens[szCurrentScreen].Options[5].OptionSelected.ToString();
-                    game.SpriteBatch.DrawString(levelfont, nStr, new Vector2(screens[szCurrentScreen].Options[5].Right - levelfont.MeasureString(nStr).X, screens[szCurrentScreen].Options[5].Top - 12), Color.White);
+                    game.SpriteBatch.DrawString(numbersFont, nStr, new Vector2(screens[szCurrentScreen].Options[5].Right - numbersFont.MeasureString(nStr).X, screens[szCurrentScreen].Options[5].Top - 12), Color.White);
 
                     nStr = "";
                     if (screens[szCurrentScreen].Options[12].OptionSelected < 20)
@@ -518,13 +515,13 @@ namespace Neon_Paddles.Screens
                     if (screens[szCurrentScreen].Options[12].OptionSelected < 2)
                         nStr += "0";
                     nStr += (screens[szCurrentScreen].Options[12].OptionSelected * 5).ToString();
-                    game.SpriteBatch.DrawString(levelfont, nStr, new Vector2(screens[szCurrentScreen].Options[12].Right - levelfont.MeasureString(nStr).X, screens[szCurrentScreen].Options[12].Top - 12), Color.White);
+                    game.SpriteBatch.DrawString(numbersFont, nStr, new Vector2(screens[szCurrentScreen].Options[12].Right - numbersFont.MeasureString(nStr).X, screens[szCurrentScreen].Options[12].Top - 12), Color.White);
             
                     nStr = "";
                     if (screens[szCurrentScreen].Options[13].OptionSelected < 10)
                         nStr += "0";
                     nStr += screens[szCurrentScreen].Options[13].OptionSelected.ToString();
-                    game.SpriteBatch.DrawString(levelfont, nStr, new Vector2(screens[szCurrentScreen].Options[13].Right - levelfont.MeasureString(nStr).X, screens[szCurrentScreen].Options[13].Top - 12), Color.White);
+                    game.SpriteBatch.DrawString(numbersFont, nStr, new Vector2(screens[szCurrentScreen].Options[13].Right - numbersFont.MeasureString(nStr).X, screens[szCurrentScreen].Options[13].Top - 12), Color.White);
             
                     nStr = "";
                     if (screens[szCurrentScreen].Options[15].OptionSelected < 20)
@@ -532,13 +529,13 @@ namespace Neon_Paddles.Screens
                     if (screens[szCurrentScreen].Options[15].OptionSelected < 2)
                         nStr += "0";
                     nStr += (screens[szCurrentScreen].Options[15].OptionSelected * 5).ToString();
-                    game.SpriteBatch.DrawString(levelfont, nStr, new Vector2(screens[szCurrentScreen].Options[15].Right - levelfont.MeasureString(nStr).X, screens[szCurrentScreen].Options[15].Top - 12), Color.White);
+                    game.SpriteBatch.DrawString(numbersFont, nStr, new Vector2(screens[szCurrentScreen].Options[15].Right - numbersFont.MeasureString(nStr).X, screens[szCurrentScreen].Options[15].Top - 12), Color.White);
 
                     nStr = "";
                     if (screens[szCurrentScreen].Options[16].OptionSelected < 10)
                         nStr += "0";
                     nStr += screens[szCurrentScreen].Options[16].OptionSelected.ToString();
-                    game.SpriteBatch.DrawString(levelfont, nStr, new Vector2(screens[szCurrentScreen].Options[16].Right - levelfont.MeasureString(nStr).X, screens[szCurrentScreen].Options[16].Top - 12), Color.White);
+                    game.SpriteBatch.DrawString(numbersFont, nStr, new Vector2(screens[szCurrentScreen].Options[16].Right - numbersFont.MeasureString(nStr).X, screens[szCurrentScreen].Options[16].Top - 12), Color.White);
                     break;
                 case "Screen Size":
                         game.SpriteBatch.Draw(game.Colors[(int)Game1.ColorsIndex.Gray], game.Config.ScreenArea, Color.LightGray);
@@ -624,8 +621,8 @@ namespace Neon_Paddles.Screens
             game.StageConfig.Obstacles = obstacles[screens[screen].Options[9].OptionSelected];
             PaddleAutoType[] autocenter = { PaddleAutoType.None, PaddleAutoType.Fixed, PaddleAutoType.Move };
             game.StageConfig.PaddleCenter = autocenter[screens[screen].Options[10].OptionSelected];
-            Background3DType[] effect = { Background3DType.StarshipCorridor, Background3DType.TurboSphere, default(Background3DType) };
-            game.MatchConfig.Scenario = effect[screens[screen].Options[11].OptionSelected];
+            Background3DType[] scenarios = { Background3DType.StarshipCorridor, Background3DType.TurboSphere, default(Background3DType) };
+            game.MatchConfig.Scenario = scenarios[screens[screen].Options[11].OptionSelected];
 
             game.StageConfig.SidebandTypes[(int)Game1.StageConfiguration.SidebandLocation.Left] = screens[screen].Options[12].OptionSelected > 0 ? SidebandType.Move : SidebandType.Fixed;
             // Index times 5 gives the move probability, so 20 gives 100. Periods are the index
@@ -633,11 +630,11 @@ namespace Neon_Paddles.Screens
             game.StageConfig.SidebandMoveProbabilities[(int)Game1.StageConfiguration.SidebandLocation.Left] = screens[screen].Options[12].OptionSelected * 5;
             game.StageConfig.SidebandMovePeriods[(int)Game1.StageConfiguration.SidebandLocation.Left] = screens[screen].Options[13].OptionSelected * 60;
             SidebandSpeed[] sidebandspeeds = { SidebandSpeed.Slow, SidebandSpeed.Medium, SidebandSpeed.Fast };
-            game.StageConfig.SidebandSpeeds[0] = sidebandspeeds[screens[screen].Options[14].OptionSelected];
+            game.StageConfig.SidebandSpeeds[(int)Game1.StageConfiguration.SidebandLocation.Left] = sidebandspeeds[screens[screen].Options[14].OptionSelected];
             game.StageConfig.SidebandTypes[(int)Game1.StageConfiguration.SidebandLocation.Right] = screens[screen].Options[15].OptionSelected > 0 ? SidebandType.Move : SidebandType.Fixed;
             game.StageConfig.SidebandMoveProbabilities[(int)Game1.StageConfiguration.SidebandLocation.Right] = screens[screen].Options[15].OptionSelected * 5;
             game.StageConfig.SidebandMovePeriods[(int)Game1.StageConfiguration.SidebandLocation.Right] = screens[screen].Options[16].OptionSelected * 60;
-            game.StageConfig.SidebandSpeeds[1] = sidebandspeeds[screens[screen].Options[17].OptionSelected];
+            game.StageConfig.SidebandSpeeds[(int)Game1.StageConfiguration.SidebandLocation.Right] = sidebandspeeds[screens[screen].Options[17].OptionSelected];
         }
         /// <summary>
         /// Maps the Options volume choice to a volume level; Off also stops the music. The default
@@ -754,7 +751,7 @@ namespace Neon_Paddles.Screens
                             // Score mode needs a sign-in, so a sign-in prompt is queued. The
                             // screen's Update code then sends the player back to "Play" until
                             // someone signs in.
-                            if ((Gamer.SignedInGamers[mainPlayerIndex.Value] == null))
+                            if (Gamer.SignedInGamers[mainPlayerIndex.Value] == null)
                             {
                                 game.TextMessage = Resources.ScoreMode_SignIn;
                                 game.Operations.Add(Game1.OperationType.ShowMessage);
@@ -791,8 +788,8 @@ namespace Neon_Paddles.Screens
                                 game.MatchConfig.PaddlesNumber[0] = screens["Config_Score Mode"].Options[1].OptionSelected == (int)PaddlesConfigType.SingleLarge || screens["Config_Score Mode"].Options[1].OptionSelected == (int)PaddlesConfigType.SingleShort ? 1 : 2;
                                 game.MatchConfig.PaddlesController[0] = game.LeftPlayers[0];
                                 game.MatchConfig.PaddlesController[1] = game.LeftPlayers.Count > 1 ? game.LeftPlayers[1] : game.LeftPlayers[0];
-                                Background3DType[] effect = { Background3DType.StarshipCorridor, Background3DType.TurboSphere, default(Background3DType) };
-                                game.MatchConfig.Scenario = effect[screens["Config_Score Mode"].Options[2].OptionSelected];
+                                Background3DType[] scenarios = { Background3DType.StarshipCorridor, Background3DType.TurboSphere, default(Background3DType) };
+                                game.MatchConfig.Scenario = scenarios[screens["Config_Score Mode"].Options[2].OptionSelected];
                                 // The message list is shared across threads, so changes to it are
                                 // made only while holding mutexMessages.
                                 Game1.mutexMessages.WaitOne(); game.Messages.Add(new Game1.Message(Game1.Message.MessageType.GameScreen, null)); Game1.mutexMessages.ReleaseMutex();
