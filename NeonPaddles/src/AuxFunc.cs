@@ -13,10 +13,9 @@ namespace Neon_Paddles
         {
             // The low byte of an LCID is the primary language ID, so every Spanish regional
             // variant maps to the same token.
-            int lang = CultureInfo.CurrentUICulture.LCID;
             string token;
 
-            switch (lang & 0xFF)
+            switch (CultureInfo.CurrentUICulture.LCID & 0xFF)
             {
                 // 10 (0x0A) is the Windows primary language ID for Spanish.
                 case 10:
@@ -36,21 +35,21 @@ namespace Neon_Paddles
         /// <returns></returns>
         public static int PlayerIndexToNum(PlayerIndex index)
         {
-            int num;
+            int playerNumber;
 
             // Any value outside One to Four yields -1, so callers must check for it before using
             // the result as an array index.
             if (index == PlayerIndex.One)
-                num = 0;
+                playerNumber = 0;
             else if (index == PlayerIndex.Two)
-                num = 1;
+                playerNumber = 1;
             else if (index == PlayerIndex.Three)
-                num = 2;
+                playerNumber = 2;
             else if (index == PlayerIndex.Four)
-                num = 3;
+                playerNumber = 3;
             else
-                num = -1;
-            return num;
+                playerNumber = -1;
+            return playerNumber;
         }
     }
 }

@@ -107,14 +107,14 @@ namespace Neon_Paddles.Gameplay
             // hits are judged at the previous step's place.
             Paddle.AdjustCollision(Position, Collisions);
 
-            foreach (Collision collision1 in Collisions)
-                foreach (Collision collision2 in CollideAgainst)
-                    if (collision1.Collide(collision2))
+            foreach (Collision ballCollision in Collisions)
+                foreach (Collision obstacleCollision in CollideAgainst)
+                    if (ballCollision.Collide(obstacleCollision))
                     {
                         // A skimming ball (move 3) has zero vertical travel, so its direction sign
                         // cannot be trusted; any top or bottom contact ends the skim.
-                        if ((collision1.Type == Collision.CollisionType.Down && collision2.Type == Collision.CollisionType.Up && (Direction.Y > 0 || SpecialMove == 3)) ||
-                            (collision1.Type == Collision.CollisionType.Up && collision2.Type == Collision.CollisionType.Down && (Direction.Y < 0 || SpecialMove == 3)))
+                        if ((ballCollision.Type == Collision.CollisionType.Down && obstacleCollision.Type == Collision.CollisionType.Up && (Direction.Y > 0 || SpecialMove == 3)) ||
+                            (ballCollision.Type == Collision.CollisionType.Up && obstacleCollision.Type == Collision.CollisionType.Down && (Direction.Y < 0 || SpecialMove == 3)))
                         {
                             if (SpecialMove == 3)
                             {
@@ -125,44 +125,44 @@ namespace Neon_Paddles.Gameplay
                             // The direction is only flipped when the ball is actually moving into
                             // the surface. This stops it from jittering back and forth while it
                             // still overlaps after a flip.
-                            if ((collision1.Type == Collision.CollisionType.Down && collision2.Type == Collision.CollisionType.Up && Direction.Y > 0) ||
-                                (collision1.Type == Collision.CollisionType.Up && collision2.Type == Collision.CollisionType.Down && Direction.Y < 0))
-                                ChangeDirectionY(collision1.Area, collision2.Area);
+                            if ((ballCollision.Type == Collision.CollisionType.Down && obstacleCollision.Type == Collision.CollisionType.Up && Direction.Y > 0) ||
+                                (ballCollision.Type == Collision.CollisionType.Up && obstacleCollision.Type == Collision.CollisionType.Down && Direction.Y < 0))
+                                ChangeDirectionY(ballCollision.Area, obstacleCollision.Area);
                             AuraAlpha = 200;
                             messageList.Add(new GameScreen.Message(GameScreen.Message.MessageType.Rebound, (int)Position.X + (sprite.Width >> 1)));
                         }
-                        if ((collision1.Type == Collision.CollisionType.Left && collision2.Type == Collision.CollisionType.Right && Direction.X < 0) ||
-                            (collision1.Type == Collision.CollisionType.Right && collision2.Type == Collision.CollisionType.Left && Direction.X > 0))
+                        if ((ballCollision.Type == Collision.CollisionType.Left && obstacleCollision.Type == Collision.CollisionType.Right && Direction.X < 0) ||
+                            (ballCollision.Type == Collision.CollisionType.Right && obstacleCollision.Type == Collision.CollisionType.Left && Direction.X > 0))
                         {
                             messageList.Add(new GameScreen.Message(GameScreen.Message.MessageType.ReboundBright, new Rectangle((Direction.X < 0 ? (int)Position.X : (int)Position.X + sprite.Width) - 60, (int)Position.Y - BallAuraOffset, BallAuraOffset, 240 + sprite.Height)));
-                            ChangeDirectionX(collision1.Area, collision2.Area);
+                            ChangeDirectionX(ballCollision.Area, obstacleCollision.Area);
                             AuraAlpha = 200;
                             messageList.Add(new GameScreen.Message(GameScreen.Message.MessageType.Rebound, (int)Position.X + (sprite.Width >> 1)));
                         }
                     }
 
-            foreach (Collision collision1 in Collisions)
+            foreach (Collision ballCollision in Collisions)
                 foreach (Paddle paddle in Paddles)
-                    foreach (Collision collision2 in paddle.Collisions)
-                        if (collision1.Collide(collision2))
+                    foreach (Collision paddleCollision in paddle.Collisions)
+                        if (ballCollision.Collide(paddleCollision))
                         {
-                            if ((collision1.Type == Collision.CollisionType.Left && collision2.Type == Collision.CollisionType.Right && Direction.X < 0) ||
-                                (collision1.Type == Collision.CollisionType.Right && collision2.Type == Collision.CollisionType.Left && Direction.X > 0))
+                            if ((ballCollision.Type == Collision.CollisionType.Left && paddleCollision.Type == Collision.CollisionType.Right && Direction.X < 0) ||
+                                (ballCollision.Type == Collision.CollisionType.Right && paddleCollision.Type == Collision.CollisionType.Left && Direction.X > 0))
                             {
                                 // Score is only reported when a wall is present and the bat is a
                                 // player bat. The automatic bats in the middle never award points.
                                 if (wall != null && paddle.GetType() != typeof(PaddleAuto))
                                     messageList.Add(new GameScreen.Message(GameScreen.Message.MessageType.AddScore, Tail));
-                                ChangeDirectionX(paddle, collision1.Area, collision2.Area);
-                                paddle.AuraAlpha = 255;
+                                ChangeDirectionX(paddle, ballCollision.Area, paddleCollision.Area);
+                                paddle.AuraAlpha = GameScreen.AuraAlphaHit;
                                 AuraAlpha = 200;
                                 messageList.Add(new GameScreen.Message(GameScreen.Message.MessageType.Rebound, (int)Position.X + (sprite.Width >> 1)));
                             }
-                            if ((collision1.Type == Collision.CollisionType.Up && collision2.Type == Collision.CollisionType.Down && Direction.Y < 0) ||
-                                (collision1.Type == Collision.CollisionType.Down && collision2.Type == Collision.CollisionType.Up && Direction.Y > 0))
+                            if ((ballCollision.Type == Collision.CollisionType.Up && paddleCollision.Type == Collision.CollisionType.Down && Direction.Y < 0) ||
+                                (ballCollision.Type == Collision.CollisionType.Down && paddleCollision.Type == Collision.CollisionType.Up && Direction.Y > 0))
                             {
-                                ChangeDirectionY(collision1.Area, collision2.Area);
-                                paddle.AuraAlpha = 255;
+                                ChangeDirectionY(ballCollision.Area, paddleCollision.Area);
+                                paddle.AuraAlpha = GameScreen.AuraAlphaHit;
                                 AuraAlpha = 200;
                                 messageList.Add(new GameScreen.Message(GameScreen.Message.MessageType.Rebound, (int)Position.X + (sprite.Width >> 1)));
                             }
@@ -215,13 +215,13 @@ namespace Neon_Paddles.Gameplay
         private void ChangeDirectionX(Paddle paddle, Rectangle area1, Rectangle area2)
         {
             ChangeDirectionX(area1, area2);
-            if ((paddle.PaddleInput.State.InputState & 16u) != 0 && paddle.Energy.Value == 600)
+            if ((paddle.PaddleInput.State.InputState & (uint)Input.InputState.SpecialMove1) != 0 && paddle.Energy.Value == GameScreen.EnergyFull)
             {
                 SpecialMove = 1;
                 Tail = true;
                 paddle.Energy.Value = 0;
             }
-            else if ((paddle.PaddleInput.State.InputState & 32u) != 0 && paddle.Energy.Value == 600)
+            else if ((paddle.PaddleInput.State.InputState & (uint)Input.InputState.SpecialMove2) != 0 && paddle.Energy.Value == GameScreen.EnergyFull)
             {
                 SpecialMove = 2;
                 Tail = true;
@@ -229,13 +229,13 @@ namespace Neon_Paddles.Gameplay
                     Direction = new Vector2(1 * Math.Sign(Direction.X), (Game1.RandomNumber.Next(10, 200) / 100f) * Math.Sign(Direction.Y));
                 paddle.Energy.Value = 0;
             }
-            else if ((paddle.PaddleInput.State.InputState & 64u) != 0 && paddle.Energy.Value == 600)
+            else if ((paddle.PaddleInput.State.InputState & (uint)Input.InputState.SpecialMove3) != 0 && paddle.Energy.Value == GameScreen.EnergyFull)
             {
                 SpecialMove = 3;
                 Tail = true;
                 paddle.Energy.Value = 0;
             }
-            else if ((paddle.PaddleInput.State.InputState & 128u) != 0 && paddle.Energy.Value == 600)
+            else if ((paddle.PaddleInput.State.InputState & (uint)Input.InputState.SpecialMove4) != 0 && paddle.Energy.Value == GameScreen.EnergyFull)
             {
                 SpecialMove = 4;
                 Tail = true;
@@ -252,13 +252,13 @@ namespace Neon_Paddles.Gameplay
         private void ChangeDirectionX(Wall wall, Rectangle area1, Rectangle area2)
         {
             ChangeDirectionX(area1, area2);
-            if ((wall.InputState & 16u) != 0 && wall.Energy.Value == 600)
+            if ((wall.InputState & (uint)Input.InputState.SpecialMove1) != 0 && wall.Energy.Value == GameScreen.EnergyFull)
             {
                 SpecialMove = 1;
                 Tail = true;
                 wall.Energy.Value = 0;
             }
-            else if ((wall.InputState & 32u) != 0 && wall.Energy.Value == 600)
+            else if ((wall.InputState & (uint)Input.InputState.SpecialMove2) != 0 && wall.Energy.Value == GameScreen.EnergyFull)
             {
                 SpecialMove = 2;
                 Tail = true;
@@ -266,13 +266,13 @@ namespace Neon_Paddles.Gameplay
                     Direction = new Vector2(1 * Math.Sign(Direction.X), (Game1.RandomNumber.Next(10, 200) / 100f) * Math.Sign(Direction.Y));
                 wall.Energy.Value = 0;
             }
-            else if ((wall.InputState & 64u) != 0 && wall.Energy.Value == 600)
+            else if ((wall.InputState & (uint)Input.InputState.SpecialMove3) != 0 && wall.Energy.Value == GameScreen.EnergyFull)
             {
                 SpecialMove = 3;
                 Tail = true;
                 wall.Energy.Value = 0;
             }
-            else if ((wall.InputState & 128u) != 0 && wall.Energy.Value == 600)
+            else if ((wall.InputState & (uint)Input.InputState.SpecialMove4) != 0 && wall.Energy.Value == GameScreen.EnergyFull)
             {
                 SpecialMove = 4;
                 Tail = true;

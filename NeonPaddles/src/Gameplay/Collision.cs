@@ -37,7 +37,7 @@ namespace Neon_Paddles.Gameplay
 
             // Edges that only touch still count as a hit, since the tests are strict less-than and
             // greater-than.
-            if ((Area.X + Area.Width) < against.Area.X || (Area.X) > (against.Area.X + against.Area.Width) || (Area.Y + Area.Height) < (against.Area.Y) || (Area.Y) > (against.Area.Y + against.Area.Height))
+            if ((Area.X + Area.Width) < against.Area.X || Area.X > (against.Area.X + against.Area.Width) || (Area.Y + Area.Height) < against.Area.Y || Area.Y > (against.Area.Y + against.Area.Height))
             {
                 result = false;
             }

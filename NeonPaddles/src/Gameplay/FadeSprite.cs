@@ -10,7 +10,7 @@ namespace Neon_Paddles.Gameplay
     {
         private Texture2D sprite;
         private Rectangle Area;
-        private int alphaFrom;
+        private int alpha;
         private int alphaTo;
         private int alphaInc;
 
@@ -23,7 +23,7 @@ namespace Neon_Paddles.Gameplay
         {
             this.sprite = sprite;
             this.Area = area;
-            this.alphaFrom = alpha_from;
+            this.alpha = alpha_from;
             this.alphaTo = alpha_to;
             this.alphaInc = alpha_increment;
 
@@ -38,11 +38,11 @@ namespace Neon_Paddles.Gameplay
                 return IsAlive;
             }
 
-            alphaFrom += alphaInc;
+            alpha += alphaInc;
             
             // Ends only on an exact match, so the distance between from and to must be a whole
             // multiple of the increment; 0 to 255 by 5 ends after 51 steps.
-            if(alphaFrom == alphaTo)
+            if(alpha == alphaTo)
             {
                 IsAlive = false;
             }
@@ -53,7 +53,7 @@ namespace Neon_Paddles.Gameplay
         public void Draw(SpriteBatch spritebatch)
         {
             // Alpha is cast to byte, so values outside 0 to 255 wrap.
-            spritebatch.Draw(sprite, Area, new Color(Color.White, (byte)alphaFrom));
+            spritebatch.Draw(sprite, Area, new Color(Color.White, (byte)alpha));
         }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
+using Neon_Paddles.Screens;
 
 namespace Neon_Paddles.Gameplay
 {
@@ -55,7 +56,7 @@ namespace Neon_Paddles.Gameplay
             this.sprite = sprite;
             this.spriteAura = spriteAura;
             // 159 is the resting aura alpha; GetIterations fades any higher value back down to it.
-            AuraAlpha = 159;
+            AuraAlpha = GameScreen.AuraAlphaBase;
             this.PlayerIndex = playerindex;
             if (leftStick)
             {
@@ -68,11 +69,11 @@ namespace Neon_Paddles.Gameplay
 
             this.Energy = energy;
 
-            int[] startYPosition = new int[] { 80, 400, 1480, 1800 };
+            int[] startXPosition = new int[] { 80, 400, 1480, 1800 };
 
             // Vertically centred on the 1080 play height, independent of the actual back buffer
             // size.
-            this.position = new Vector2(startYPosition[PaddleNumber], 1080 / 2 - this.sprite.Height / 2);
+            this.position = new Vector2(startXPosition[PaddleNumber], Game1.ScreenSizeHeight / 2 - this.sprite.Height / 2);
 
             Collisions.Add(new Collision((PaddleNumber < 2 ? Collision.CollisionType.Right : Collision.CollisionType.Left), new Rectangle((int)position.X, (int)position.Y, sprite.Width, sprite.Height), new Point(0,0)));
             // Top and bottom quarters of the paddle are separate hit areas; the bottom one is
@@ -105,9 +106,9 @@ namespace Neon_Paddles.Gameplay
         /// </summary>
         public virtual int GetIterations(float factor)
         {
-            if (AuraAlpha > 159)
+            if (AuraAlpha > GameScreen.AuraAlphaBase)
             {
-                AuraAlpha = (byte)(AuraAlpha - 4);
+                AuraAlpha = (byte)(AuraAlpha - GameScreen.AuraAlphaDec);
             }
 
             // Reads the gamepad here, so Update must come after this call to see current stick
@@ -131,9 +132,9 @@ namespace Neon_Paddles.Gameplay
             {
                 position.Y = 0;
             }
-            else if (position.Y > 1080 - sprite.Height)
+            else if (position.Y > Game1.ScreenSizeHeight - sprite.Height)
             {
-                position.Y = 1080 - sprite.Height;
+                position.Y = Game1.ScreenSizeHeight - sprite.Height;
             }
             AdjustCollision(position, Collisions);
         }
@@ -153,14 +154,14 @@ namespace Neon_Paddles.Gameplay
         /// <summary>
         /// Moves every hit area to position plus its own offset, leaving its size unchanged.
         /// </summary>
-        public static void AdjustCollision(Vector2 position, List<Collision> Collisions)
+        public static void AdjustCollision(Vector2 position, List<Collision> collisions)
         {
-            foreach(Collision current  in Collisions)
+            foreach(Collision current  in collisions)
             {
-                Rectangle temp = current.Area;
-                temp.X = (int)position.X + current.Offset.X;
-                temp.Y = (int)position.Y + current.Offset.Y;
-                current.Area = temp;
+                Rectangle area = current.Area;
+                area.X = (int)position.X + current.Offset.X;
+                area.Y = (int)position.Y + current.Offset.Y;
+                current.Area = area;
             }
         }
 

@@ -1,6 +1,7 @@
 using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
+using Neon_Paddles.Screens;
 
 namespace Neon_Paddles.Gameplay
 {
@@ -14,7 +15,7 @@ namespace Neon_Paddles.Gameplay
         /// Speed is the per-frame vertical movement and its sign gives the direction. SpeedValue is
         /// used only to work out sub-steps.
         /// </summary>
-        private float Speed = 10;
+        private float Speed = SpeedValue;
 
         public PaddleAuto(Texture2D sprite, Texture2D spriteAura, PaddleAutoType type)
         {
@@ -22,7 +23,7 @@ namespace Neon_Paddles.Gameplay
             this.spriteAura = spriteAura;
             Type = type;
             Energy = new PaddleEnergy();
-            AuraAlpha = 159;
+            AuraAlpha = GameScreen.AuraAlphaBase;
             // The bat starts horizontally at x = 940, the same line where the curve shot flips,
             // and is centred vertically on a 1080-pixel court.
             position = new Vector2(940, 540 - (sprite.Height >> 1));
@@ -43,8 +44,8 @@ namespace Neon_Paddles.Gameplay
         public override int GetIterations(float factor)
         {
             // The glow fades by 4 per frame but never drops below its resting alpha of 159.
-            if (AuraAlpha > 159)
-                AuraAlpha -= 4;
+            if (AuraAlpha > GameScreen.AuraAlphaBase)
+                AuraAlpha -= GameScreen.AuraAlphaDec;
             return Math.Abs((int)(SpeedValue / factor));
         }
 
@@ -54,7 +55,7 @@ namespace Neon_Paddles.Gameplay
                 position.Y += Speed / iterations;
             // Crossing an edge reverses direction for the next steps; the position is not clamped,
             // so the bat can overshoot by at most one step.
-            if (position.Y < 0 || position.Y > 1080 - sprite.Height)
+            if (position.Y < 0 || position.Y > Game1.ScreenSizeHeight - sprite.Height)
                 Speed = -Speed;
             Paddle.AdjustCollision(position, Collisions);
         }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
+using Neon_Paddles.Screens;
 
 namespace Neon_Paddles.Gameplay
 {
@@ -66,9 +67,9 @@ namespace Neon_Paddles.Gameplay
             InputState = 0;
             // With energy at exactly 600 a random special move from 0x10 to 0x80 is chosen for
             // this frame.
-            if (Energy.Value == 600)
+            if (Energy.Value == GameScreen.EnergyFull)
             {
-                InputState = 16u << Game1.RandomNumber.Next(4);
+                InputState = (uint)Input.InputState.SpecialMove1 << Game1.RandomNumber.Next(4);
             }
             return Math.Abs((int)(Speed / factor));
         }
