@@ -56,7 +56,7 @@ namespace Neon_Paddles.Backgrounds
 
 		private Vector3				Position = Vector3.Zero;
 
-		private float				Zoom = Depth;
+		private float				cameraZ = Depth;
 		
 		private Random				random = new Random();
 
@@ -75,15 +75,13 @@ namespace Neon_Paddles.Backgrounds
 			_type = Background3DType.StarshipCorridor;
 			effect = new BasicEffect(device);
 
-			float aspectRatio = (float)device.Viewport.Width / (float)device.Viewport.Height;
 			float fieldOfView = MathHelper.ToRadians(45f);
 			float nearClipPlane = 1f;
 			float farClipPlane = 100f;
 
 			// Aspect ratio is fixed at 16:9 rather than the viewport value, so the corridor is not
 			// stretched by the window shape.
-			Matrix projection = Matrix.CreatePerspectiveFieldOfView(fieldOfView, (16f/9f), nearClipPlane, farClipPlane);
-			effect.Projection = projection;
+			effect.Projection = Matrix.CreatePerspectiveFieldOfView(fieldOfView, 16f/9f, nearClipPlane, farClipPlane);
 
 			effect.LightingEnabled = true;
 			
@@ -169,18 +167,18 @@ namespace Neon_Paddles.Backgrounds
 			}
 			
 			// Camera moves toward negative Z; at speed 1 a full segment of 6.7 takes 670 updates.
-			Zoom -= 0.01f * fSpeed;
+			cameraZ -= 0.01f * fSpeed;
 
 			// The door only starts opening once the camera has come 2 units into the segment.
-			if (Zoom < (Depth - 2f))
+			if (cameraZ < (Depth - 2f))
 			{
 				fOpenDoorLeft += 0.005f * fSpeed;
 			}
 
 			// Wrap the camera back by one segment and close the door, so the loop looks seamless.
-			if (Zoom <= 0)
+			if (cameraZ <= 0)
 			{
-				Zoom += Depth;
+				cameraZ += Depth;
 				fOpenDoorLeft = 0;
 			}
 		}
@@ -189,8 +187,7 @@ namespace Neon_Paddles.Backgrounds
 		{
 			base.Draw(device);
 
-			Matrix View = Matrix.CreateLookAt(new Vector3(0f, 0f, Zoom), new Vector3(0f, 0f, -100f), Vector3.Up);
-			effect.View = View;
+			effect.View = Matrix.CreateLookAt(new Vector3(0f, 0f, cameraZ), new Vector3(0f, 0f, -100f), Vector3.Up);
 
 			gameWorldRotation = Matrix.CreateRotationX(MathHelper.ToRadians(RotationX)) * Matrix.CreateRotationY(MathHelper.ToRadians(RotationY));
 

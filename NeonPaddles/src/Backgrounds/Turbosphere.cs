@@ -59,9 +59,8 @@ namespace Neon_Paddles.Backgrounds
 
             // Only geometry between 1 and 3 units from the camera is drawn. Draw replaces this
             // projection every frame.
-            Matrix projection = Matrix.CreatePerspectiveFieldOfView(
+            effect.Projection = Matrix.CreatePerspectiveFieldOfView(
                 MathHelper.ToRadians(65.0f), AspectRatio, 1.0f, 3.0f);
-            effect.Projection = projection;
 
             effect.LightingEnabled = true;
             effect.AmbientLightColor = new Vector3(0.4f, 0.4f, 0.4f);
@@ -95,12 +94,12 @@ namespace Neon_Paddles.Backgrounds
             if (rnd.Next(100) < 50)
                 RotXInc = SpeedRotationX;
             else
-                RotXInc = -0.1f;
+                RotXInc = -SpeedRotationX;
 
             if (rnd.Next(100) < 50)
                 RotYInc = SpeedRotationY;
             else
-                RotYInc = -0.05f;
+                RotYInc = -SpeedRotationY;
         }      
 
         #endregion
@@ -137,16 +136,12 @@ namespace Neon_Paddles.Backgrounds
             base.Draw(device);
                     
             //Actualizamos la proyección de las siguientes matrices según la perspectiva.
-            Matrix projection = Matrix.CreatePerspectiveFieldOfView(
+            effect.Projection = Matrix.CreatePerspectiveFieldOfView(
                 MathHelper.ToRadians(Perspective), AspectRatio, 1.0f, 3.0f);
 
-            effect.Projection = projection;
-
             // This is a similar operation to gluLookAt().
-            Matrix view = Matrix.CreateLookAt(new Vector3(0, 0, 0),
+            effect.View = Matrix.CreateLookAt(new Vector3(0, 0, 0),
                                         new Vector3(0, 0, -1), Vector3.Up);
-
-            effect.View = view;
 
             // The parameters to CreateRotationX and CreateRotationY are in radians.
             gameWorldRotation = Matrix.CreateRotationX(MathHelper.ToRadians(RotationX))
