@@ -655,12 +655,12 @@ namespace Neon_Paddles
                                     // the message box. For example, a 300-character text shows its
                                     // first 250.
                                     string description = TextMessage.Substring(0, Math.Min(TextMessage.Length, 250));
-                                    string[] butons = { "Ok" };
+                                    string[] buttons = { "Ok" };
 
                                     Guide.BeginShowMessageBox(checkPlayerIndex,
                                                               title,
                                                               description,
-                                                              butons, 0, MessageBoxIcon.None,
+                                                              buttons, 0, MessageBoxIcon.None,
                                                               new AsyncCallback(EndShowMessage),
                                                               null);
                                     // The entry is removed only after BeginShowMessageBox returns.
@@ -702,12 +702,12 @@ namespace Neon_Paddles
                                 string description = Resources.Unlock_desciption.Substring(0, Math.Min(Resources.Unlock_desciption.Length, 250));
                                 // Button 0 is the "yes" choice. EndShowMessageUnlock treats result
                                 // 0 as the request to open the marketplace.
-                                string[] butons = { Resources.Unlock_yes, Resources.Unlock_no };
+                                string[] buttons = { Resources.Unlock_yes, Resources.Unlock_no };
 
                                 Guide.BeginShowMessageBox(checkPlayerIndex,
                                                           title,
                                                           description,
-                                                          butons, 0, MessageBoxIcon.None,
+                                                          buttons, 0, MessageBoxIcon.None,
                                                           new AsyncCallback(EndShowMessageUnlock),
                                                           null);
                                 Operations.RemoveAt(0);
@@ -755,12 +755,12 @@ namespace Neon_Paddles
                                 PlayerIndex checkPlayerIndex = GetAnyPlayerIndex();
                                 string title = " ";
                                 string description = Resources.Loading_error.Substring(0, Math.Min(Resources.Loading_error.Length, 250));
-                                string[] butons = { "Ok" };
+                                string[] buttons = { "Ok" };
 
                                 Guide.BeginShowMessageBox(checkPlayerIndex,
                                                           title,
                                                           description,
-                                                          butons, 0, MessageBoxIcon.Error,
+                                                          buttons, 0, MessageBoxIcon.Error,
                                                           new AsyncCallback(EndShowMessageExit),
                                                           null);
                             }

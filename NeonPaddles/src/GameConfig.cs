@@ -32,27 +32,27 @@ namespace Neon_Paddles
 				{
 					_screenArea.X = 0;
 				}
-				if (_screenArea.X > (int)(1920*0.25f))
+				if (_screenArea.X > (int)(Game1.ScreenSizeWidth*0.25f))
 				{
-					_screenArea.X = (int)(1920*0.25f);
+					_screenArea.X = (int)(Game1.ScreenSizeWidth*0.25f);
 				}
 				_screenArea.Y = value.Y;
 				if (_screenArea.Y < 0)
 				{
 					_screenArea.Y = 0;
 				}
-				if (_screenArea.Y > (int)(1080*0.25f))
+				if (_screenArea.Y > (int)(Game1.ScreenSizeHeight*0.25f))
 				{
-					_screenArea.Y = (int)(1080*0.25f);
+					_screenArea.Y = (int)(Game1.ScreenSizeHeight*0.25f);
 				}
 				_screenArea.Width = value.Width;
-				if (_screenArea.Width < (int)(1920 * 0.5f))
+				if (_screenArea.Width < (int)(Game1.ScreenSizeWidth * 0.5f))
 				{
-					_screenArea.Width = (int)(1920 * 0.5f);
+					_screenArea.Width = (int)(Game1.ScreenSizeWidth * 0.5f);
 				}
-				if (_screenArea.Width > 1920)
+				if (_screenArea.Width > Game1.ScreenSizeWidth)
 				{
-					_screenArea.Width = 1920;
+					_screenArea.Width = Game1.ScreenSizeWidth;
 				}
 				_screenArea.Height = (int)(_screenArea.Width * 9f / 16f);
 			}
@@ -69,7 +69,7 @@ namespace Neon_Paddles
 
 		public void SetDefault()
 		{
-			MusicVolume = 2;
+			MusicVolume = (int)Game1.MusicVolume.Medium;
 			ResetScreenArea();
 		}
 
@@ -80,8 +80,8 @@ namespace Neon_Paddles
 		{
 			Rectangle area = new Rectangle(_screenArea.X, _screenArea.Y, _screenArea.Width, _screenArea.Height);
 
-			Single ratioX = (Single)width / (Single)1920;
-			Single ratioY = (Single)height / (Single)1080;
+			Single ratioX = (Single)width / Game1.ScreenSizeWidth;
+			Single ratioY = (Single)height / Game1.ScreenSizeHeight;
 
 			area.X = (Int32)(_screenArea.X * ratioX);
 			area.Y = (Int32)(_screenArea.Y * ratioY);
@@ -95,11 +95,11 @@ namespace Neon_Paddles
 		{
 			Rectangle area = ScreenArea;
 
-			area.X = (int)(1920 * 0.05f);
+			area.X = (int)(Game1.ScreenSizeWidth * 0.05f);
 			// Width leaves the same 96 margin on both sides: 1920 - 192 = 1728, giving height 972.
-			area.Width = 1920 - (area.X << 1);
+			area.Width = Game1.ScreenSizeWidth - (area.X << 1);
 
-			area.Y = (int)(1080 * 0.05f);
+			area.Y = (int)(Game1.ScreenSizeHeight * 0.05f);
 			ScreenArea = area;
 		}
 
@@ -116,7 +116,7 @@ namespace Neon_Paddles
 
             try
             {
-                IAsyncResult result = GamerServices.Guide.BeginShowStorageDeviceSelector(function, null);
+                GamerServices.Guide.BeginShowStorageDeviceSelector(function, null);
             }
             catch (Exception)
             {
@@ -201,15 +201,15 @@ namespace Neon_Paddles
                     // Version is read only to skip it.
                     reader.ReadUInt32();
                     MusicVolume = reader.ReadInt32();
-                    Rectangle Temp = new Rectangle(reader.ReadInt32(), reader.ReadInt32(), reader.ReadInt32(), 0);
+                    Rectangle loadedArea = new Rectangle(reader.ReadInt32(), reader.ReadInt32(), reader.ReadInt32(), 0);
                     // Height here uses the old width, but the ScreenArea setter recomputes it from
                     // the loaded width anyway.
-                    Temp.Height = (int)(_screenArea.Width * 9/16f);
-                    ScreenArea = Temp;
+                    loadedArea.Height = (int)(_screenArea.Width * 9/16f);
+                    ScreenArea = loadedArea;
 					// Scores are cleared before reading, so a short file leaves the table partly
 					// filled and Load returns false.
 					scores.Clear();
-					for (int i = 0; i < 10; ++i)
+					for (int i = 0; i < HighScores.capacity; ++i)
 					{
 						scores.Add(reader.ReadString(), reader.ReadUInt32());
 					}

@@ -21,8 +21,8 @@ namespace Neon_Paddles
             {
                 if(index < 0)
                     index = 0;
-                else if(index > 9)
-                    index = 9;
+                else if(index > capacity - 1)
+                    index = capacity - 1;
                 return scores[index];
             }
         }

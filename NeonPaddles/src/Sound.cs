@@ -48,33 +48,33 @@ namespace Neon_Paddles
                   _musicVolume = -96;
               }
 
-              float toDbVolume;
+              float categoryVolume;
 
               if (_musicVolume == 0)
               {
-                  toDbVolume = 1f;
+                  categoryVolume = 1f;
               }
 
               else if (_musicVolume > 0)
               {
-                  toDbVolume = ((float) _musicVolume / 6f) + 1f;
+                  categoryVolume = _musicVolume / 6f + 1f;
               }
               else
               {
-                  toDbVolume = 1f - ((float) _musicVolume / -96f);
+                  categoryVolume = 1f - _musicVolume / -96f;
               }
 
-              if (toDbVolume > 2f || _musicVolume == 6)
+              if (categoryVolume > 2f || _musicVolume == 6)
               {
-                  toDbVolume = 2f;
+                  categoryVolume = 2f;
               }
-              else if (toDbVolume < 0f || _musicVolume == -96)
+              else if (categoryVolume < 0f || _musicVolume == -96)
               {
-                  toDbVolume = 0f;
+                  categoryVolume = 0f;
               }
 
               // Needs Load to have succeeded; before that the audio engine is null.
-              audioEngine.GetCategory("Music").SetVolume(toDbVolume);
+              audioEngine.GetCategory("Music").SetVolume(categoryVolume);
               audioEngine.Update();
             }
         }
@@ -159,7 +159,7 @@ namespace Neon_Paddles
         {
             // Offset from centre as a fraction of width, scaled to PanScale and doubled: x=1440 of
             // 1920 gives 25, then 50; the extremes reach ±100.
-            return ((int)((float) (position - (width >> 1)) / (float) width * PanScale)) << 1;
+            return (int)((float)(position - (width >> 1)) / width * PanScale) << 1;
         }
 
 
