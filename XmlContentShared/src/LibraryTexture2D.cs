@@ -13,25 +13,24 @@ namespace XmlContentShared
     {
         public LibraryTexture2D(ContentManager ContentLoader) { contentLoader = ContentLoader; }
         Dictionary<string, Texture2D> _data = new Dictionary<string, Texture2D>();
-        public Texture2D this[string index]
+        public Texture2D this[string assetName]
         {
             get
             {
                 // A name ending in "_" gets a language suffix, e.g. "title_" loads "title_es" or
                 // "title_en". The cache key stays "title_", so the language is fixed at first
                 // load.
-                if (!_data.ContainsKey(index)) 
-                    _data.Add(index, contentLoader.Load<Texture2D>((index.EndsWith("_")) ? index + GetSystemLanguageName() : index));
-                return _data[index];
+                if (!_data.ContainsKey(assetName)) 
+                    _data.Add(assetName, contentLoader.Load<Texture2D>(assetName.EndsWith("_") ? assetName + GetSystemLanguageName() : assetName));
+                return _data[assetName];
             }
         }
 
         public static string GetSystemLanguageName()
         {
-            int ID =  CultureInfo.CurrentUICulture.LCID;
             // The low byte of an LCID is the primary language; 0x0A is Spanish for every region.
             // Any other language falls back to English.
-            switch (ID & 0xFF)
+            switch (CultureInfo.CurrentUICulture.LCID & 0xFF)
             {
                 case 0x0A:
                     return "es";

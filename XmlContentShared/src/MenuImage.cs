@@ -9,7 +9,7 @@ namespace XmlContentShared
     /// </summary>
     public class MenuImage 
     {
-        private const int ScreenSizeWidht = 1920;
+        private const int ScreenSizeWidth = 1920;
         private const int ScreenSizeHeight = 1080;
         public string    ImageName { get; set; }
 
@@ -24,7 +24,7 @@ namespace XmlContentShared
                 // A negative coordinate means centre on that axis, e.g. width 400 gives X = 960 -
                 // 200 = 760. The stored value keeps the negative marker.
                 if (LocalPosition.X < 0)
-                    LocalPosition.X = (ScreenSizeWidht >> 1) - (Width >> 1);
+                    LocalPosition.X = (ScreenSizeWidth >> 1) - (Width >> 1);
                 if (LocalPosition.Y < 0)
                     LocalPosition.Y = (ScreenSizeHeight >> 1) - (Height >> 1);
 
@@ -58,7 +58,7 @@ namespace XmlContentShared
             get
             {
                 // Needs ImageTexture, so Load must run first; the scaled size is truncated to int.
-                return (int)((ImageTexture.Width * Zoom));
+                return (int)(ImageTexture.Width * Zoom);
             }
         }
         [ContentSerializerIgnore]
@@ -66,7 +66,7 @@ namespace XmlContentShared
         {
             get
             {
-                return (int)((ImageTexture.Height * Zoom));
+                return (int)(ImageTexture.Height * Zoom);
             }
         }
 
